@@ -1,0 +1,148 @@
+using UnityEngine;
+
+using Newtonsoft.Json;
+
+public class CameraFX_SSAO : CameraFX
+{
+	//Ambient Occlusion
+	
+	public UnityStandardAssets.ImageEffects.ScreenSpaceAmbientOcclusion cameraFX_Component = (UnityStandardAssets.ImageEffects.ScreenSpaceAmbientOcclusion)Camera.main.GetComponent("ScreenSpaceAmbientOcclusion");
+	
+	// CONSTRUCTOR 
+	public CameraFX_SSAO() : base("Photo_FX_SSAO")
+	{
+		FXName = "Ambient Occlusion";
+		DisplayName = "Ambient Occlusion";
+	}
+	
+	public override void CopyFX_Component(ref Camera _dest)
+	{
+		UnityStandardAssets.ImageEffects.ScreenSpaceAmbientOcclusion temp;
+		temp = (UnityStandardAssets.ImageEffects.ScreenSpaceAmbientOcclusion)_dest.GetComponent("ScreenSpaceAmbientOcclusion");
+		
+		temp.enabled = cameraFX_Component.enabled;
+	}	
+	
+	public override void RestoreFX_Component(ref Camera _source)
+	{
+		UnityStandardAssets.ImageEffects.ScreenSpaceAmbientOcclusion temp;
+		temp = (UnityStandardAssets.ImageEffects.ScreenSpaceAmbientOcclusion)_source.GetComponent("ScreenSpaceAmbientOcclusion");
+		
+		cameraFX_Component.enabled = temp.enabled;
+	}
+
+	
+	public override bool Load()
+	{
+		UISceneData = UIManager.LoadScene(UISceneName, false, false);
+		
+		foreach (SceneElementInformation sceneElement in UISceneData.elements)
+		{
+			UIElement element = sceneElement.element;
+			
+			switch(element.name)
+			{
+			case "test":
+				break;
+
+			}
+		}
+		
+		//set the UI as hidden initially
+		ShowUI(false);
+		
+		return true; 
+	}
+	
+	public override void Unload()
+	{
+		base.Unload();
+	}
+	
+	public override void Update()
+	{
+	}
+	
+	public override void EnableFX(bool _value)
+	{
+		if(_value)
+		{
+			Debug.Log( "[CameraFX " + FXName + "] - Enabled" );
+			cameraFX_Component.enabled = _value; //enable the ambient occlusion effect
+		}
+		else if(!_value)
+		{
+			Debug.Log( "[CameraFX " + FXName + "] - Disabled" );
+			cameraFX_Component.enabled = _value; //disable the ambient occlusion effect
+		}
+	}
+	
+	public override void ShowUI(bool _value)
+	{
+		UISceneData.hidden = !_value;
+		
+		if(_value)
+		{
+			Debug.Log( "[CameraFX " + FXName + "] - Visible" );
+		}
+		else if(!_value)
+		{
+			Debug.Log( "[CameraFX " + FXName + "] - Hidden" );
+		}
+	}
+	
+	public override bool GetEnabledState()
+	{
+		return cameraFX_Component.enabled;
+	}
+	
+	
+	public override bool ProcessEvent(string _eventHash, string _value, string _value2)
+	{
+		switch(_eventHash)
+		{
+		case "DropdownToggleChanged":
+			Debug.Log( "[CameraFX " + FXName + "] Toggled " + _value2 );
+			bool SelectedToggle = bool.Parse(_value2); //get the bool version of _value2
+			EnableFX(SelectedToggle);
+			break;
+			
+		case "DropdownSelectionChanged":
+			bool ShowUI = bool.Parse(_value2); //get the bool version of _value2
+			this.ShowUI(ShowUI);
+			break;
+		}
+		
+		return false;
+	}
+	
+	public override string Get_FXValues()
+	{
+		string _string = "";
+		
+		_string += ((cameraFX_Component.enabled)?"true":"false") + ",";
+
+		return _string;
+	}
+	
+	public override void Set_FXValues(string _values)
+	{
+		string[] values;
+		values = _values.Split(',');
+		
+		bool tempBool = false;
+
+		bool result =  bool.TryParse(values[0],out tempBool);
+
+
+		if(result)
+		{
+			cameraFX_Component.enabled = tempBool;
+		}
+		else
+		{
+			Debug.LogError( "[CameraFX " + FXName + "] Set_FXValues() Failed Parsing" );
+		}
+	}
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ErrorMessages : MonoBehaviour
+{
+    public ErrorMessages()
+    {
+    }
+}
