@@ -503,7 +503,7 @@ namespace Magento
         {
             // BASE64 encoded authentication token
             // 'BASE64("username:password")'
-            if (WebUtils.GetTarget() != WebUtils.Target.Linux && string.Compare(OEMManager.OEMProfile.Name, "pelnetor") == 0)
+            if (string.Compare(OEMManager.OEMProfile.Name, "pelnetor") == 0)
             {
                 return "Basic <BASIC_AUTH_TOKEN>";
             }

@@ -114,13 +114,13 @@ public class PartConflicts
 		
 		if(newConflicts.searchList.Count == 0)
 		{
-			if (!UIManager.TELBENO_SOLSANIA)
+			if (!UIManager.GUNSTRUCTION_SOLSANIA)
 				Debug.LogWarning("[PartConflicts] Error loading Conflicts Data: No Searches Found");
 			return false;
 		}
 		if(newConflicts.partConflicts.Count == 0)
 		{
-			if (!UIManager.TELBENO_SOLSANIA)
+			if (!UIManager.GUNSTRUCTION_SOLSANIA)
 				Debug.LogWarning("[PartConflicts] Error loading Conflicts Data: No Conflicts  Found");
 			return false;
 		}

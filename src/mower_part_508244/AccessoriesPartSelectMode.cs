@@ -861,7 +861,7 @@ public class AccessoriesPartSelectMode : Mode {
 							{
 								buyBtn.hidden = false; // this is oem buy button so unhide it
 								// only show buy button if partner has chosen PDP2.0+ (PDP version v2 or later has CartAPI)
-								buyBtn.Disabled = ( OEMManager.Instance.CanBuyProductNow( _modelPart.partInfo.id ) == false );
+								buyBtn.Disabled = ( OEMManager.Instance.CanBuyProductNow( _modelPart.partInfo.id, true ) == false );
 							}
 						}
 					break;
@@ -942,7 +942,7 @@ public class AccessoriesPartSelectMode : Mode {
 					uiElement.hidden = true;
 					if( OEMManager.IsOEM() == true )
 					{
-						string text = OEMManager.Instance.GetProductSelectHeaderText( _modelPart.partInfo.id );
+						string text = OEMManager.Instance.GetProductSelectHeaderText( _modelPart.partInfo.id, true );
 						if(!string.IsNullOrEmpty(text))
 						{
 							uiElement.hidden = false;

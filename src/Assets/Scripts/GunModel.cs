@@ -934,7 +934,7 @@ public class GunModel : MonoBehaviour {
 		}
 	}
 	
-	public bool PartCausesConflict(PartInformation _part, bool _applyIncompatibleMaterialToModel)
+	public bool PartCausesConflict(PartInformation _part, bool _applyIncompatibleMaterialToModel = false)
 	{
 		return CheckPartForConflict(_part, _applyIncompatibleMaterialToModel);
 	}
@@ -1347,7 +1347,7 @@ public class GunModel : MonoBehaviour {
 		}
 	}
 	
-	public void MoveToNormalPosition(bool _snapToNormalPostion)
+	public void MoveToNormalPosition(bool _snapToNormalPostion = false)
 	{
 		partsMoving = !_snapToNormalPostion;
 		foreach(GunModelPart modelPart in parts) {
@@ -1362,7 +1362,7 @@ public class GunModel : MonoBehaviour {
 	}
 	
 	public void MoveToExplodeNodes(System.Collections.Generic.List<GameObject> _explodeNodes, 
-		System.Collections.Generic.List<string> _hiddenPartCategories, bool _snapToExplodePositions) {
+		System.Collections.Generic.List<string> _hiddenPartCategories, bool _snapToExplodePositions = false) {
 		
 		if (_explodeNodes == null) {
 			Debug.LogWarning("[GunModel] No specified explode nodes");

@@ -386,7 +386,7 @@ public class UIManager : MonoBehaviour {
 		return scene;
 	}
 	
-	public static void HideScene(string _sceneName, bool hide)
+	public static void HideScene(string _sceneName, bool hide = false)
 	{
 		UIScene element = null;
 		foreach(UIScene scene in loadedScenes)
@@ -587,7 +587,7 @@ public class UIManager : MonoBehaviour {
 		return ModeManager.ProcessEvent(_event, _value, _value2);
 	}
 
-	public static void DisplayDownloadingScene(bool _show, bool _iconOnly = false)
+	public static void DisplayDownloadingScene(bool _show = true, bool _iconOnly = false)
 	{
 		if(_show)
 		{
@@ -714,7 +714,7 @@ public class UIManager : MonoBehaviour {
 		}
 	}
 
-	public static void DisplayPartSelectOverlay(Texture2D _buttonImage, UIEvent _event, bool showConflicts)
+	public static void DisplayPartSelectOverlay(Texture2D _buttonImage, UIEvent _event, bool showConflicts = false)
 	{
 		if(partSelectOverlayScene == null)
 		{
@@ -776,7 +776,7 @@ public class UIManager : MonoBehaviour {
 	}
 
 // Normal scene attached to gun configurator
-	public static void DisplayBuyScene(ref Dictionary<Dealer, string> dealers, string name, string manu, string category, string msrp, int isHeroPart, int partId, int bundleId)
+	public static void DisplayBuyScene(ref Dictionary<Dealer, string> dealers, string name, string manu, string category, string msrp, int isHeroPart, int partId, int bundleId = -1)
 	{
 		if(dealerBuyScene == null)
 		{

@@ -310,7 +310,7 @@ public class UIDropDown : UIScene
 		return null;
 	}
 	
-	public override bool ProcessEvent(string _event, string _value, string _value2)
+	public override bool ProcessEvent(string _event, string _value, string _value2 = null)
 	{
 		Debug.Log ("[UIDropDown] ProcessEvent: " + _event + " Data:" + _value);
 		switch(_event)

@@ -260,7 +260,7 @@ public class UIElement : ScriptableObject
 		}
 	}
 	
-	public virtual void SetDynamicLabel(Texture2D _image, bool _normal, bool _hover, bool _pressed)
+	public virtual void SetDynamicLabel(Texture2D _image, bool _normal = true, bool _hover = true, bool _pressed = true)
 	{
 		if (!hasImage)
 		{

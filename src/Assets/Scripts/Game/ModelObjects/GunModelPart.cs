@@ -151,7 +151,7 @@ public class GunModelPart : MonoBehaviour
         }
     }
 
-    public static GunModelPart CreateInstance(string _name, GunModel _gunModel)
+    public static GunModelPart CreateInstance(string _name, GunModel _gunModel = null)
     {
         GameObject gameObject = new GameObject(_name);
         if (gameObject == null)

@@ -169,7 +169,7 @@ public class PartInformation
 		return downloadingState == DownloadingState.Failed;
 	}
 
-	public static IEnumerator DownloadInformation(DownloadRequest _request, List<PartInformation> _downloadedParts, bool _applyOEMFilter = false) {
+	public static IEnumerator DownloadInformation(DownloadRequest _request, List<PartInformation> _downloadedParts = null, bool _applyOEMFilter = false) {
 		float startTime = Time.realtimeSinceStartup;
 		Debug.Log("<color=orange>[PartInformation]</color> DownloadInformation : START : startTime=" + startTime);
 
@@ -863,7 +863,7 @@ public class PartInformationComparer : IComparer<PartInformation> {
 				}
 			}
 		} else if( oemInStock && OEMManager.IsOEM() ) {
-			comparisonVal = OEMManager.Instance.GetSortByInStockValue( _partInfo1.id, _partInfo2.id );
+			comparisonVal = OEMManager.Instance.GetSortByInStockValue( _partInfo1.id, _partInfo2.id, true );
 		} else if( !string.IsNullOrEmpty( metadataField ) ) {
 			string part1 = _partInfo1.GetMetadataValue(metadataField);
 			string part2 = _partInfo2.GetMetadataValue(metadataField);

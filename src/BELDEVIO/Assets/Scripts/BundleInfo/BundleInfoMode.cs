@@ -411,7 +411,7 @@ public class BundleInfoMode : Mode
 				",",
 				entry.Key.name,
 				",-1,",
-				this.selectedBundle.id
+				this.selectedBundle.id.ToString()
 			});
 		}
 		else
@@ -430,7 +430,7 @@ public class BundleInfoMode : Mode
 				",",
 				entry.Key.name,
 				",-1,",
-				this.selectedBundle.id
+				this.selectedBundle.id.ToString()
 			});
 		}
 		this.DealerButtons[index].pressEvents.Add(new UIEvent("LaunchDealerLink", text));

@@ -135,7 +135,7 @@ public class UIScene : ScriptableObject
 		return false;
 	}
 
-	public SceneElementInformation AddElement(UIElement _element, bool _hidden)
+	public SceneElementInformation AddElement(UIElement _element, bool _hidden = false)
 	{
 		if (_element == null)
 		{
@@ -245,7 +245,7 @@ public class UIScene : ScriptableObject
 		}
 	}
 
-	public virtual bool ProcessEvent(string _event, string _value, string _value2)
+	public virtual bool ProcessEvent(string _event, string _value, string _value2 = null)
 	{
 		Debug.Log("[UIScene] Processing Event: " + _event + " Data: " + _value);
 

@@ -566,7 +566,7 @@ public class BundleSelectMode : Mode
 			
             bool addBundle = true;
 
-            if ( OEMManager.IsOEM() && !OEMManager.Instance.ShouldIncludeInSelectList(bundleInfo.id)) {
+            if ( OEMManager.IsOEM() && !OEMManager.Instance.ShouldIncludeInSelectList(bundleInfo.id, false)) {
                 addBundle = false ;
             }
 
@@ -664,7 +664,7 @@ public class BundleSelectMode : Mode
                             UIButton buyOEM = uiElement as UIButton;
                             if ( buyOEM != null) {
                                 buyOEM.hidden = false;
-                                buyOEM.Disabled = !OEMManager.Instance.CanBuyProductNow(_bundleInfo.id);
+                                buyOEM.Disabled = !OEMManager.Instance.CanBuyProductNow(_bundleInfo.id, false);
                             }
                         }
                         break;
@@ -766,7 +766,7 @@ public class BundleSelectMode : Mode
                     uiElement.hidden = true;
 
                     if (OEMManager.IsOEM()) {
-                        string headerText = OEMManager.Instance.GetProductSelectHeaderText(_bundleInfo.id);
+                        string headerText = OEMManager.Instance.GetProductSelectHeaderText(_bundleInfo.id, false);
                         if (!string.IsNullOrEmpty(headerText)) {
                             uiElement.hidden = false;
                             uiElement.SetDynamicText(headerText);
