@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.dll): asset bundles. A placeholder bundle is a small JSON text that
 // describes what the real bundle holds, since the art itself is not here:
-//   { "prefabs": [ node, ... ], "textures": [ "name", ... ] }
+//   { "prefabs": [ node, ... ], "textures": [ "name", ... ], "fonts": [ "name", ... ] }
 //   node: { "name", "active", "layer", "tag", "position": [x,y,z], "rotation": [x,y,z] (euler), "scale": [x,y,z],
 //           "mesh": [x,y,z] (a box mesh of that size, with a renderer), "materials": [ "name", ... ],
 //           "collider": [x,y,z] or true (a box collider, the mesh's size), "animations": { "clip": seconds },
@@ -71,6 +71,10 @@ namespace UnityEngine
 					Texture2D texture = new Texture2D(8, 8) { name = t.GetString() };
 					bundle.Add(texture.name, texture);
 				}
+			}
+			if (doc.RootElement.TryGetProperty("fonts", out list))
+			{
+				foreach (JsonElement f in list.EnumerateArray()) bundle.Add(f.GetString(), new Font(f.GetString()));
 			}
 			return bundle;
 		}

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine.dll): immediate-mode GUI as a recording. Each GUI call records
 // what it draws (screen rect after GUI.matrix, groups and scroll views, its text or texture, enabled) into the
 // frame's screen list; a click the host queued returns true from the first button under it, moves a slider
-// or focuses a text field; the focused text field takes the host's typed text; Event.current carries keys.
+// or focuses a text field; the text field last clicked holds the device keyboard and takes the host's typed
+// text; Event.current carries the host's keys.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -216,6 +217,7 @@ namespace UnityEngine
 		internal static Event currentEvent = new Event();
 		internal static string focusedName = "";
 		internal static string focusedText;
+		static string keyboardTarget;
 
 		public static Matrix4x4 matrix = Matrix4x4.identity;
 		public static bool enabled = true;
@@ -259,8 +261,12 @@ namespace UnityEngine
 
 		internal static void EndFrame()
 		{
-			// a click on nothing takes the focus away from a text field
-			if (pendingClick.HasValue && currentEvent.type == EventType.MouseDown) focusedName = "";
+			// a click on nothing takes the focus and the keyboard away from a text field
+			if (pendingClick.HasValue && currentEvent.type == EventType.MouseDown)
+			{
+				focusedName = "";
+				keyboardTarget = null;
+			}
 			pendingClick = null;
 			pendingText = null;
 			pendingKey = KeyCode.None;
@@ -286,7 +292,7 @@ namespace UnityEngine
 			nextControlName = "";
 			Rect r = ToScreen(position);
 			ScreenItem item = new ScreenItem { kind = kind, rect = r, text = text ?? "", texture = image != null ? image.name : null, controlName = name, enabled = enabled };
-			if (Visible(r)) drawing.Add(item);
+			if (Visible(r) && r.width > 0f && r.height > 0f) drawing.Add(item);
 			return item;
 		}
 
@@ -302,12 +308,13 @@ namespace UnityEngine
 
 		static string Text(GUIContent content) { return content != null ? content.text : ""; }
 		static Texture Image(GUIContent content) { return content != null ? content.image : null; }
+		static Texture Background(GUIStyle style) { return style != null ? style.normal.background : null; }
 
 		public static void Label(Rect position, string text) { Record("Label", position, text, null); }
-		public static void Label(Rect position, string text, GUIStyle style) { Record("Label", position, text, null); }
+		public static void Label(Rect position, string text, GUIStyle style) { Record("Label", position, text, Background(style)); }
 		public static void Label(Rect position, Texture image) { Record("Label", position, null, image); }
 		public static void Label(Rect position, GUIContent content) { Record("Label", position, Text(content), Image(content)); }
-		public static void Label(Rect position, GUIContent content, GUIStyle style) { Record("Label", position, Text(content), Image(content)); }
+		public static void Label(Rect position, GUIContent content, GUIStyle style) { Record("Label", position, Text(content), Image(content) ?? Background(style)); }
 		public static void Box(Rect position, string text) { Record("Box", position, text, null); }
 
 		public static bool Button(Rect position, string text) { return Button(position, new GUIContent(text), null); }
@@ -316,8 +323,7 @@ namespace UnityEngine
 
 		public static bool Button(Rect position, GUIContent content, GUIStyle style)
 		{
-			Texture image = Image(content) ?? (style != null ? style.normal.background : null);
-			return Clicked(Record("Button", position, Text(content), image));
+			return Clicked(Record("Button", position, Text(content), Image(content) ?? Background(style)));
 		}
 
 		public static void DrawTexture(Rect position, Texture image) { Record("Texture", position, null, image); }
@@ -331,14 +337,19 @@ namespace UnityEngine
 
 		static string Limit(string text, int maxLength) { return maxLength > 0 && text.Length > maxLength ? text.Substring(0, maxLength) : text; }
 
+		// a click gives the field the focus and the device keyboard, which keeps typing into it
 		static string TextControl(string kind, Rect position, string text)
 		{
 			string name = nextControlName;
 			ScreenItem item = Record(kind, position, text, null);
-			if (Clicked(item)) focusedName = name != "" ? name : "#" + item.rect;
 			string id = name != "" ? name : "#" + item.rect;
-			if (focusedName != id) return text;
-			focusedText = text;
+			if (Clicked(item))
+			{
+				focusedName = id;
+				keyboardTarget = id;
+			}
+			if (focusedName == id) focusedText = text;
+			if (keyboardTarget != id) return text;
 			if (pendingText != null)
 			{
 				text = pendingText;

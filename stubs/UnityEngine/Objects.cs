@@ -583,8 +583,6 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
-
 		internal bool started;
 		internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
@@ -594,7 +592,7 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(string methodName)
 		{
-			MethodInfo m = Method(GetType(), methodName);
+			MethodInfo m = Messages.Find(GetType(), methodName);
 			return m != null ? StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new object[] { null })) : null;
 		}
 
@@ -610,13 +608,22 @@ namespace UnityEngine
 
 		public static void print(object message) { Debug.Log(message); }
 
-		internal static MethodInfo Method(Type type, string name)
+		internal bool HasMethod(string name) { return Messages.Find(GetType(), name) != null; }
+		internal bool Call(string name, object value) { return Messages.Send(this, name, value); }
+	}
+
+	// the engine's messages (Awake, Update, SendMessage and the like): a method of that name, of any access, found by reflection
+	static class Messages
+	{
+		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+
+		internal static MethodInfo Find(Type type, string name)
 		{
 			string key = type.FullName + "." + name;
 			MethodInfo m;
 			if (!methods.TryGetValue(key, out m))
 			{
-				for (Type t = type; t != null && m == null && t != typeof(MonoBehaviour); t = t.BaseType)
+				for (Type t = type; t != null && m == null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
 				{
 					foreach (MethodInfo candidate in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					{
@@ -628,17 +635,14 @@ namespace UnityEngine
 			return m;
 		}
 
-		internal bool HasMethod(string name) { return Method(GetType(), name) != null; }
-
-		// calls a message method by name, as the engine does for Awake, Update, SendMessage and the like
-		internal bool Call(string name, object value)
+		internal static bool Send(Object target, string name, object value)
 		{
-			MethodInfo m = Method(GetType(), name);
+			MethodInfo m = Find(target.GetType(), name);
 			if (m == null) return false;
 			object result;
 			try
 			{
-				result = m.Invoke(this, m.GetParameters().Length == 0 ? null : new object[] { value });
+				result = m.Invoke(target, m.GetParameters().Length == 0 ? null : new object[] { value });
 			}
 			catch (TargetInvocationException e)
 			{
@@ -646,7 +650,8 @@ namespace UnityEngine
 				return true;
 			}
 			IEnumerator routine = result as IEnumerator;
-			if (routine != null) StartCoroutine(routine);
+			MonoBehaviour mb = target as MonoBehaviour;
+			if (routine != null && mb != null) mb.StartCoroutine(routine);
 			return true;
 		}
 	}
@@ -654,7 +659,13 @@ namespace UnityEngine
 	public class ScriptableObject : Object
 	{
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-		public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
+		public static ScriptableObject CreateInstance(Type type)
+		{
+			ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
+			Messages.Send(instance, "Awake", null);
+			Messages.Send(instance, "OnEnable", null);
+			return instance;
+		}
 	}
 
 	// copies a game object hierarchy the way Instantiate does: the same tree, each component's serialized fields,

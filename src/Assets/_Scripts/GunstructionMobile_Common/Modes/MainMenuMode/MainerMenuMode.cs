@@ -474,6 +474,7 @@ public class MainerMenuMode : Mode
           return true;
 
         case "CloseMessageBox":
+        case "DownloadFailed":
           UIManager.CloseMessageScene();
           return true;
 
