@@ -371,7 +371,7 @@ namespace UnityEngine
 				case ".ogg":
 				case ".mp3":
 					return new AudioClip { name = name };
-				case ".mat":
+				case ".mat": // a placeholder material: the text of the file names its shader
 					return new Material(Shader.Find(File.ReadAllText(filePath).Trim())) { name = name };
 			}
 			return null;
