@@ -9,13 +9,14 @@ public class StartTests
 	{
 		using (new Server("--User:Id=42", "--User:Name=Tester"))
 		{
-			string output = Player.Run(Paths.NewFolder(), "frames 30\npress CLOSE\nscreen\nstate\n");
+			string output = Player.Run(Paths.NewFolder(), "frames 30\npress CLOSE\nscreen\nstate\npress AR15\nframes 4\nscreen\n");
 			Assert.Contains("[FontManager] PrepareFonts()", output);
 			Assert.Contains("[MainerMenuMode] Enter()", output);
 			Assert.Contains("[SceneManager] LoadTipTextFromXML() - 2 tips for HK9X", output);
 			string screen = Player.After(output, "screen");
 			foreach (string platform in new[] { "AR15", "AR308", "AK", "T22", "R700", "GLOCK", "HK9X" }) Assert.Contains("\"" + platform + "\"", screen);
 			Assert.Contains("user 42 Tester", Player.After(output, "state"));
+			Assert.Contains("AR15 TIP:", Player.After(output, "screen", 2));
 		}
 		using (new Server())
 		{
@@ -73,6 +74,17 @@ public class StartTests
 			Assert.Contains("[HeadsUp_News]", news);
 			Assert.DoesNotContain("NEW THIS MONTH", Player.After(output, "screen", 3));
 			Assert.DoesNotContain("WELCOME TO GUNSTRUCTION", Player.Run(data, "frames 30\nscreen\n"));
+		}
+	}
+
+	[Fact]
+	public void TheMenuCameraMovesToItsNextShotAfterItsInterval()
+	{
+		using (new Server())
+		{
+			string output = Player.Run(Paths.NewFolder(), "frames 30\nstate\nwait 11\nstate\n");
+			Assert.Contains("camera (-60.0, 15.0, 0.0)", Player.After(output, "state"));
+			Assert.Contains("camera (-45.0, 10.0, 35.0)", Player.After(output, "state", 2));
 		}
 	}
 }
