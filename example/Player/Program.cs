@@ -102,6 +102,13 @@ static class Commands
 					break;
 				}
 			case "state": State(); break;
+			case "tree":
+				{
+					GameObject root = GameObject.Find(w[1]);
+					if (root == null) Console.Out.WriteLine("  nothing named " + w[1]);
+					else Tree(root.transform, "  ", w.Length > 2 ? int.Parse(w[2]) : 1);
+					break;
+				}
 			case "quit": return false;
 			default: Console.Out.WriteLine("  unknown command " + w[0]); break;
 		}
@@ -116,9 +123,14 @@ static class Commands
 		Console.Out.WriteLine("  platform " + SceneManager.GunType + " " + SceneManager.GunRootCategory + " " + GunModel.activeCaliber.getString());
 		Console.Out.WriteLine("  user " + UserInformation.id + " " + UserInformation.userName + " free " + UIManager.GUNSTRUCTION_FREE);
 		if (Camera.main != null) Console.Out.WriteLine("  camera " + Camera.main.transform.position + " " + Camera.main.transform.eulerAngles + " fov " + Camera.main.fieldOfView);
-		GunModel gun = GunModel.currentGun;
+		PrintGun("gun", GunModel.currentGun);
+		if (GunModel.heroGun != GunModel.currentGun) PrintGun("hero", GunModel.heroGun);
+	}
+
+	static void PrintGun(string label, GunModel gun)
+	{
 		if (gun == null) return;
-		Console.Out.WriteLine("  gun " + gun.name + " msrp " + gun.gunTotalMSRP + " bundles " + gun.bundles.Count);
+		Console.Out.WriteLine("  " + label + " " + gun.name + " msrp " + gun.gunTotalMSRP + " bundles " + gun.bundles.Count);
 		foreach (GunModelPart part in gun.parts)
 		{
 			if (part == null || part.partInfo == null) continue;
@@ -127,6 +139,14 @@ static class Commands
 				(parent != null && parent.partInfo != null ? parent.partInfo.id.ToString() : "-") + " at " + (part.transform.parent != null ? part.transform.parent.name : "-") +
 				(part.isScratchPart ? " scratch" : "") + (part.isIncompatible ? " incompatible" : ""));
 		}
+	}
+
+	// prints the named object and its children to the depth asked for, as the scene holds them
+	static void Tree(Transform t, string indent, int depth)
+	{
+		Console.Out.WriteLine(indent + t.name + (t.gameObject.activeSelf ? "" : " (inactive)") + " " + t.position);
+		if (depth <= 0) return;
+		foreach (Transform child in t) Tree(child, indent + "  ", depth - 1);
 	}
 
 	// clicks the centre of the enabled control of the last frame that shows the text (or texture) asked for

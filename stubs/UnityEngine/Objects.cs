@@ -104,8 +104,10 @@ namespace UnityEngine
 		public static implicit operator bool(Object o) { return !(o == null); }
 		public override bool Equals(object other)
 		{
+			if (ReferenceEquals(this, other)) return true;
+			if (ReferenceEquals(other, null)) return destroyed;
 			Object o = other as Object;
-			return (o != null || other == null) && this == o;
+			return !ReferenceEquals(o, null) && this == o;
 		}
 		public override int GetHashCode() { return instanceId; }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }

@@ -104,4 +104,14 @@ static class Player
 		int end = output.IndexOf("\n> ", at + 1, StringComparison.Ordinal);
 		return end < 0 ? output.Substring(at) : output.Substring(at, end - at);
 	}
+
+	// whether a screen listing shows a control of that kind with that text
+	public static bool Shows(string screen, string kind, string text)
+	{
+		foreach (string line in screen.Split('\n'))
+		{
+			if (line.TrimStart().StartsWith(kind + " ") && line.Contains("\"" + text + "\"")) return true;
+		}
+		return false;
+	}
 }

@@ -193,7 +193,7 @@ public class CustomCamera : MonoBehaviour
     {
         nextMode = _mode;
 
-        if (currentMode != CustomCameraMode.Static)
+        if (currentMode != CustomCameraMode.Transitioning)
             currentMode = _mode;
 
         firstFrameInNewMode = true;
