@@ -239,6 +239,7 @@ namespace UnityEngine
 		public Component AddComponent(Type componentType)
 		{
 			Component c = (Component)Activator.CreateInstance(componentType, true);
+			ObjectCopier.Initialize(c);
 			AttachComponent(c);
 			Behaviour b = c as Behaviour;
 			if (b != null && !isAsset && activeInHierarchy) b.SendAwakeAndEnable();
@@ -664,6 +665,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
+			ObjectCopier.Initialize(instance);
 			Messages.Send(instance, "Awake", null);
 			Messages.Send(instance, "OnEnable", null);
 			return instance;
@@ -686,7 +688,7 @@ namespace UnityEngine
 				Component c = entry.Key as Component;
 				if (c != null && !(c is Transform)) pairs.Add(new KeyValuePair<Component, Component>(c, (Component)entry.Value));
 			}
-			foreach (KeyValuePair<Component, Component> pair in pairs) CopyFields(pair.Key, pair.Value, pair.Key.GetType(), map);
+			foreach (KeyValuePair<Component, Component> pair in pairs) CopyFields(pair.Key, pair.Value, pair.Key.GetType(), map, 0);
 			clone.transform.localPosition = original.transform.position;
 			clone.transform.localRotation = original.transform.rotation;
 			clone.transform.localScale = original.transform.lossyScale;
@@ -721,18 +723,6 @@ namespace UnityEngine
 			return copy;
 		}
 
-		static void CopyFields(object from, object to, Type type, Dictionary<Object, Object> map)
-		{
-			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
-			{
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					if (!Serialized(f)) continue;
-					f.SetValue(to, CopyValue(f.GetValue(from), f.FieldType, map, 0));
-				}
-			}
-		}
-
 		internal static bool Serialized(FieldInfo f)
 		{
 			if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
@@ -750,25 +740,29 @@ namespace UnityEngine
 		static bool SerializableElement(Type t)
 		{
 			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+			// the game's own [Serializable] classes and structs (and the engine's structs); not the framework's, nor delegates
+			if (t.Namespace != null && t.Namespace.StartsWith("System")) return false;
 			if (t.IsValueType) return t.Namespace == "UnityEngine" || t.IsSerializable;
-			return t.IsSerializable && !t.IsAbstract && !t.IsInterface && !t.IsGenericType && t != typeof(object);
+			return t.IsSerializable && !t.IsAbstract && !t.IsInterface && !t.IsGenericType && !typeof(Delegate).IsAssignableFrom(t);
 		}
 
+		// a serialized value as the engine's serializer gives it back: references into the copied tree point at the copies,
+		// and a string, list, array or serializable object is never null (an empty one stands for null)
 		static object CopyValue(object value, Type type, Dictionary<Object, Object> map, int depth)
 		{
-			if (value == null) return null;
-			Object obj = value as Object;
-			if (obj != null)
+			if (typeof(Object).IsAssignableFrom(type))
 			{
+				Object obj = value as Object;
 				Object mapped;
-				return map.TryGetValue(obj, out mapped) ? mapped : obj;
+				return obj != null && map != null && map.TryGetValue(obj, out mapped) ? mapped : obj;
 			}
-			if (value is string || type.IsPrimitive || type.IsEnum || (type.IsValueType && type.Namespace == "UnityEngine")) return value;
-			if (depth >= MaxDepth) return null;
-			Array array = value as Array;
-			if (array != null)
+			if (type == typeof(string)) return value ?? "";
+			if (type.IsPrimitive || type.IsEnum || (type.IsValueType && type.Namespace == "UnityEngine")) return value;
+			if (depth >= MaxDepth) return value;
+			if (type.IsArray)
 			{
 				Type element = type.GetElementType();
+				Array array = (Array)value ?? Array.CreateInstance(element, 0);
 				Array copy = Array.CreateInstance(element, array.Length);
 				for (int i = 0; i < array.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), element, map, depth + 1), i);
 				return copy;
@@ -777,17 +771,38 @@ namespace UnityEngine
 			{
 				Type element = type.GetGenericArguments()[0];
 				IList list = (IList)Activator.CreateInstance(type);
-				foreach (object item in (IList)value) list.Add(CopyValue(item, element, map, depth + 1));
+				if (value != null) foreach (object item in (IList)value) list.Add(CopyValue(item, element, map, depth + 1));
 				return list;
 			}
-			Type actual = value.GetType();
-			object result = actual.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-				? Activator.CreateInstance(actual, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(actual);
-			foreach (FieldInfo f in actual.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-			{
-				if (Serialized(f)) f.SetValue(result, CopyValue(f.GetValue(value), f.FieldType, map, depth + 1));
-			}
+			object result = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+			CopyFields(value ?? result, result, type, map, depth + 1);
 			return result;
+		}
+
+		static void CopyFields(object from, object to, Type type, Dictionary<Object, Object> map, int depth)
+		{
+			foreach (FieldInfo f in SerializedFields(type)) f.SetValue(to, CopyValue(f.GetValue(from), f.FieldType, map, depth));
+		}
+
+		// a new component or scriptable object gets what the serializer gives a new one: no null string, list or serializable object
+		internal static void Initialize(object target)
+		{
+			foreach (FieldInfo f in SerializedFields(target.GetType()))
+			{
+				if (f.GetValue(target) == null && !typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(target, CopyValue(null, f.FieldType, null, 1));
+			}
+		}
+
+		static IEnumerable<FieldInfo> SerializedFields(Type type)
+		{
+			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(ScriptableObject) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (Serialized(f)) yield return f;
+				}
+			}
 		}
 	}
 

@@ -399,9 +399,9 @@ namespace UnityEngine
 		public WrapMode wrapMode;
 	}
 
+	[Serializable]
 	public class AnimationState
 	{
-		internal Animation owner;
 		public string name;
 		public AnimationClip clip;
 		public float time;
@@ -416,7 +416,7 @@ namespace UnityEngine
 	// plays clips by name: a clip plays for its length, advanced by the player loop
 	public class Animation : Behaviour, IEnumerable
 	{
-		readonly List<AnimationState> states = new List<AnimationState>();
+		[SerializeField] List<AnimationState> states = new List<AnimationState>();
 
 		public AnimationClip clip;
 		public bool playAutomatically = true;
@@ -429,7 +429,7 @@ namespace UnityEngine
 		public void AddClip(AnimationClip clip, string newName)
 		{
 			RemoveClip(newName);
-			states.Add(new AnimationState { owner = this, name = newName, clip = clip, wrapMode = clip.wrapMode });
+			states.Add(new AnimationState { name = newName, clip = clip, wrapMode = clip.wrapMode });
 		}
 
 		public void RemoveClip(string clipName) { states.RemoveAll(s => s.name == clipName); }
