@@ -149,13 +149,21 @@ static class Commands
 		foreach (Transform child in t) Tree(child, indent + "  ", depth - 1);
 	}
 
-	// clicks the centre of the enabled control of the last frame that shows the text (or texture) asked for
+	// clicks the centre of the Nth (default first) enabled control of the last frame that shows the text (or texture):
+	// a button, text field or slider first, else any image or label drawn there, as a finger tapping what it sees
 	static void Press(string text)
 	{
-		foreach (ScreenItem item in GUI.screen)
+		int nth = 1;
+		int hash = text.LastIndexOf(" #");
+		if (hash > 0 && int.TryParse(text.Substring(hash + 2), out nth)) text = text.Substring(0, hash);
+		foreach (bool controlsOnly in new[] { true, false })
 		{
-			if (item.enabled && (item.kind == "Button" || item.kind == "TextField" || item.kind == "TextArea") && (item.text.Trim() == text || item.texture == text))
+			int seen = 0;
+			foreach (ScreenItem item in GUI.screen)
 			{
+				bool control = item.kind == "Button" || item.kind == "TextField" || item.kind == "TextArea" || item.kind == "Slider";
+				if (!item.enabled || (controlsOnly && !control) || (item.text.Trim() != text && item.texture != text)) continue;
+				if (++seen < nth) continue;
 				Click(item.rect.center);
 				return;
 			}
