@@ -1,6 +1,6 @@
 // Stand-in for the game's server (http://localhost/gunstruction/): serves the files of its data folder as they are,
 // answers the sign-in check with the user of its settings (or none), appends each analytics event to a file, and
-// answers the catalogue scripts from data/catalogue (Catalogue.cs).
+// answers the catalogue scripts from data/catalogue (Catalogue.cs) and the save scripts from its store (SavedGuns.cs).
 // Settings (appsettings.json or --Name=value): Urls, Data (the data folder, copied beside the program), Store (where what is sent is kept),
 // User:Id and User:Name (0 and empty: nobody signed in).
 using System;
@@ -42,7 +42,7 @@ app.MapMethods("/gunstruction/{**path}", new[] { "GET", "POST" }, async (HttpCon
 	}
 	if (path.StartsWith(core + "Scripts/Android/8_0/"))
 	{
-		IResult answer = Catalogue.Answer(catalogue, prefabs, name, form);
+		IResult answer = Catalogue.Answer(catalogue, prefabs, name, form) ?? SavedGuns.Answer(store, name, form);
 		if (answer != null) return answer;
 	}
 	string file = Path.GetFullPath(Path.Combine(www, path));

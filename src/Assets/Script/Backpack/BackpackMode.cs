@@ -241,8 +241,10 @@ public class BackpackMode : Mode
 			if (PartInformation.availableGunParts.ContainsKey (partId))
 				downloadPartIds.Remove (partId);
 		}
-		if (downloadPartIds.Count == 0)
+		if (downloadPartIds.Count == 0) {
+			userBackpack.UpdateOwnedPartList ();
 			yield break;
+		}
 		downloadingState = DownloadingState.XmlData;
 		UIManager.DisplayDownloadingScene ();
 		yield return PartInformation.DownloadInformation (WebUtils.PartListQuery (downloadPartIds));
@@ -495,7 +497,7 @@ public class BackpackMode : Mode
 					}
 					else{
 					//switch screens
-						var oldScene = currentDisplayOption;
+						var oldScene = nextDisplayOption != BackpackDisplayOption.None ? nextDisplayOption : currentDisplayOption;
 						ChangeDisplayOption(BackpackDisplayOption.None);
 						ChangeDisplayOption(oldScene);	
 					}
