@@ -97,6 +97,7 @@ namespace UnityEngine
 		{
 			root = Node(node, null);
 			foreach (Action resolve in references) resolve();
+			foreach (Component c in root.GetComponentsInChildren<Component>(true)) ObjectCopier.Initialize(c);
 			return root;
 		}
 

@@ -239,7 +239,6 @@ namespace UnityEngine
 		public Component AddComponent(Type componentType)
 		{
 			Component c = (Component)Activator.CreateInstance(componentType, true);
-			ObjectCopier.Initialize(c);
 			AttachComponent(c);
 			Behaviour b = c as Behaviour;
 			if (b != null && !isAsset && activeInHierarchy) b.SendAwakeAndEnable();
@@ -665,7 +664,6 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
-			ObjectCopier.Initialize(instance);
 			Messages.Send(instance, "Awake", null);
 			Messages.Send(instance, "OnEnable", null);
 			return instance;
@@ -785,7 +783,7 @@ namespace UnityEngine
 			foreach (FieldInfo f in SerializedFields(type)) f.SetValue(to, CopyValue(f.GetValue(from), f.FieldType, map, depth));
 		}
 
-		// a new component or scriptable object gets what the serializer gives a new one: no null string, list or serializable object
+		// a component read from a bundle holds what the serializer gives back: no null string, list or serializable object
 		internal static void Initialize(object target)
 		{
 			foreach (FieldInfo f in SerializedFields(target.GetType()))
