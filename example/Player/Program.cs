@@ -137,8 +137,27 @@ static class Commands
 			GunModelPart parent = part.GetParentPart();
 			Console.Out.WriteLine("  part " + part.partInfo.id + " " + part.partInfo.category.name + " \"" + part.partInfo.displayName + "\" parent " +
 				(parent != null && parent.partInfo != null ? parent.partInfo.id.ToString() : "-") + " at " + (part.transform.parent != null ? part.transform.parent.name : "-") +
-				(part.isScratchPart ? " scratch" : "") + (part.isIncompatible ? " incompatible" : ""));
+				(part.isScratchPart ? " scratch" : "") + (part.isIncompatible ? " incompatible" : "") + Finish(part) + Animated(part));
 		}
+	}
+
+	// what the part's first renderer shows: its material's shader and colour, or camo and its spread
+	static string Finish(GunModelPart part)
+	{
+		if (part.renderers.Count == 0 || part.renderers[0] == null) return "";
+		Renderer renderer = part.renderers[0].GetComponent<Renderer>();
+		Material m = renderer != null ? renderer.material : null;
+		if (m == null) return "";
+		Texture camo = m.GetTexture("_Camo");
+		return " finish " + m.name + " " + m.shader.name + (m.shader.name.Contains("Camo") && camo != null ? " " + camo.name + " spread " + m.GetFloat("_CamoSpread") : " " + m.color);
+	}
+
+	// the part's current animation clip and whether it is playing
+	static string Animated(GunModelPart part)
+	{
+		Animation animation = part.GetComponent<Animation>();
+		if (animation == null || part.currentAnimation == null) return "";
+		return " animation " + part.currentAnimation + (animation.IsPlaying(part.currentAnimation) ? " playing" : "");
 	}
 
 	// prints the named object and its children to the depth asked for, as the scene holds them
@@ -203,5 +222,6 @@ static class Commands
 		Vector3 screen = Camera.main.WorldToScreenPoint(world);
 		Vector2 p = new Vector2(screen.x, Screen.height - screen.y);
 		Touches(new[] { p }, new[] { p }, 1);
+		Frames(1); // the modes read the click in the frame after the finger lifts
 	}
 }

@@ -2,7 +2,8 @@
 // describes what the real bundle holds, since the art itself is not here:
 //   { "prefabs": [ node, ... ], "textures": [ "name", ... ], "fonts": [ "name", ... ] }
 //   node: { "name", "active", "layer", "tag", "position": [x,y,z], "rotation": [x,y,z] (euler), "scale": [x,y,z],
-//           "mesh": [x,y,z] (a box mesh of that size, with a renderer), "materials": [ "name", ... ],
+//           "mesh": [x,y,z] (a box mesh of that size, with a renderer), "materials": [ "name", ... ], "shader": "name"
+//           (the materials' shader, Diffuse if not given),
 //           "collider": [x,y,z] or true (a box collider, the mesh's size), "animations": { "clip": seconds },
 //           "components": [ { "type": "TypeName", "fields": { "field": value } } ], "children": [ node, ... ] }
 // A field value may be a number, string (an enum's name), bool, [x,y,z(,w)] for vectors and colours, an object for
@@ -119,12 +120,13 @@ namespace UnityEngine
 				go.AddComponent<MeshFilter>().mesh = new Mesh { name = go.name, bounds = new Bounds(Vector3.zero, meshSize) };
 				MeshRenderer renderer = go.AddComponent<MeshRenderer>();
 				List<Material> materials = new List<Material>();
+				Shader shader = Shader.Find(Str(node, "shader", "Diffuse"));
 				JsonElement names;
 				if (node.TryGetProperty("materials", out names))
 				{
-					foreach (JsonElement n in names.EnumerateArray()) materials.Add(new Material(Shader.Find("Diffuse")) { name = n.GetString() });
+					foreach (JsonElement n in names.EnumerateArray()) materials.Add(new Material(shader) { name = n.GetString() });
 				}
-				if (materials.Count == 0) materials.Add(new Material(Shader.Find("Diffuse")) { name = go.name });
+				if (materials.Count == 0) materials.Add(new Material(shader) { name = go.name });
 				renderer.materials = materials.ToArray();
 			}
 			if (node.TryGetProperty("collider", out v))

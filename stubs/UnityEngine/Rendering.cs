@@ -120,7 +120,15 @@ namespace UnityEngine
 
 	public class Shader : Object
 	{
-		public static Shader Find(string name) { return new Shader { name = name }; }
+		static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+
+		// one shader a name, as the engine's
+		public static Shader Find(string name)
+		{
+			Shader shader;
+			if (!shaders.TryGetValue(name, out shader)) shaders[name] = shader = new Shader { name = name };
+			return shader;
+		}
 	}
 
 	public class Material : Object
@@ -399,6 +407,7 @@ namespace UnityEngine
 		public WrapMode wrapMode;
 	}
 
+	[Serializable]
 	public class AnimationState
 	{
 		internal Animation owner;
@@ -413,10 +422,10 @@ namespace UnityEngine
 		public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
 	}
 
-	// plays clips by name: a clip plays for its length, advanced by the player loop
+	// plays clips by name: a clip plays for its length, advanced by the player loop; Instantiate copies the clips
 	public class Animation : Behaviour, IEnumerable
 	{
-		readonly List<AnimationState> states = new List<AnimationState>();
+		[SerializeField] List<AnimationState> states = new List<AnimationState>();
 
 		public AnimationClip clip;
 		public bool playAutomatically = true;
