@@ -125,12 +125,34 @@ static class Commands
 		if (Camera.main != null) Console.Out.WriteLine("  camera " + Camera.main.transform.position + " " + Camera.main.transform.eulerAngles + " fov " + Camera.main.fieldOfView);
 		PrintGun("gun", GunModel.currentGun);
 		if (GunModel.heroGun != GunModel.currentGun) PrintGun("hero", GunModel.heroGun);
+		PrintPhoto();
+	}
+
+	// what the photo mode stages: the camera's background and enabled image effects with their settings, the lights
+	static void PrintPhoto()
+	{
+		if (Camera.main == null) return;
+		Console.Out.WriteLine("  background " + Camera.main.backgroundColor);
+		foreach (MonoBehaviour effect in Camera.main.GetComponents<MonoBehaviour>())
+		{
+			if (effect.GetType().Namespace != "UnityStandardAssets.ImageEffects" || !effect.enabled) continue;
+			string fields = "";
+			foreach (System.Reflection.FieldInfo f in effect.GetType().GetFields()) if (f.FieldType == typeof(float)) fields += " " + f.Name + "=" + ((float)f.GetValue(effect)).ToString("0.###");
+			Console.Out.WriteLine("  effect " + effect.GetType().Name + fields);
+		}
+		foreach (string name in new[] { "CameraDirectional", "PornFill", "PornFill_Back", "LowResLight" })
+		{
+			GameObject go = GameObject.Find(name);
+			Light light = go != null ? go.GetComponent<Light>() : null;
+			if (light != null) Console.Out.WriteLine("  light " + name + (light.enabled ? " on " : " off ") + light.color + " intensity " + light.intensity.ToString("0.###"));
+		}
 	}
 
 	static void PrintGun(string label, GunModel gun)
 	{
 		if (gun == null) return;
 		Console.Out.WriteLine("  " + label + " " + gun.name + " msrp " + gun.gunTotalMSRP + " bundles " + gun.bundles.Count);
+		Console.Out.WriteLine("  " + label + " pose " + gun.transform.position + " " + gun.transform.eulerAngles);
 		foreach (GunModelPart part in gun.parts)
 		{
 			if (part == null || part.partInfo == null) continue;

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.dll): the application, PlayerPrefs saved to a file in
 // persistentDataPath, and the device (Handheld, SystemInfo, the Android Java bridge), which keep what is
-// set on them and do nothing else. Application.OpenURL prints and records the URL.
+// set on them and do nothing else. Application.OpenURL prints and records the URL; the Java bridge prints its calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -123,7 +123,7 @@ namespace UnityEngine
 		public static void StopActivityIndicator() { activityIndicatorShown = false; }
 	}
 
-	// the Android Java bridge: records the calls made through it and answers nothing
+	// the Android Java bridge: records and prints the calls made through it and answers nothing
 	public class AndroidJavaObject : IDisposable
 	{
 		public static readonly List<string> calls = new List<string>();
@@ -131,7 +131,11 @@ namespace UnityEngine
 
 		public AndroidJavaObject(string className, params object[] args) { this.className = className; }
 
-		public void Call(string methodName, params object[] args) { calls.Add(className + "." + methodName + "(" + string.Join(", ", args) + ")"); }
+		public void Call(string methodName, params object[] args)
+		{
+			calls.Add(className + "." + methodName + "(" + string.Join(", ", args) + ")");
+			Debug.Log("[AndroidJavaObject] " + calls[calls.Count - 1]);
+		}
 		public void CallStatic(string methodName, params object[] args) { Call(methodName, args); }
 		public T GetStatic<T>(string fieldName)
 		{

@@ -823,7 +823,7 @@ public class PhotoMode : Mode
 									if( wasParsed )
 									{
 										fx.Set_FXValues( camFXValue );									
-										camFXDropDown.ToggleCheckBox( camFXName, boolValue );
+										camFXDropDown.ToggleCheckBox( fx.DisplayName, boolValue );
 									}
 									
 									break;
