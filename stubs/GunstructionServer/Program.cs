@@ -1,8 +1,9 @@
 // Stand-in for the game's server (http://localhost/gunstruction/): serves the files of its data folder as they are,
 // answers the sign-in check with the user of its settings (or none), appends each analytics event to a file, and
 // answers the catalogue scripts from data/catalogue (Catalogue.cs) and the save scripts from its store (SavedGuns.cs).
+// Beside it, in the same process, runs the OEM shop stand-in (Shop.cs).
 // Settings (appsettings.json or --Name=value): Urls, Data (the data folder, copied beside the program), Store (where what is sent is kept),
-// User:Id and User:Name (0 and empty: nobody signed in).
+// User:Id and User:Name (0 and empty: nobody signed in), Shop:Port (the shop's https port on localhost).
 using System;
 using System.IO;
 using System.Net;
@@ -50,7 +51,11 @@ app.MapMethods("/gunstruction/{**path}", new[] { "GET", "POST" }, async (HttpCon
 	return Results.File(file, ContentType(file));
 });
 
-app.Run();
+// the shop listens before the game's server answers, so a game that finds the server finds the shop too
+WebApplication shop = Shop.Create(config, data);
+await shop.StartAsync();
+await app.RunAsync();
+await shop.StopAsync();
 
 static string ContentType(string file)
 {

@@ -199,6 +199,15 @@ public class OEMManager : MonoBehaviour
   
   protected IEnumerator Initialize()
   {
+    string oemName = GetOEMFromURL(Application.absoluteURL);
+    yield return DownloadOEMProfile(oemName);
+    yield return DownloadOEMPartsMap(oemName);
+    yield return DownloadOEMBundlesMap(oemName);
+    yield return DownloadOEMLogo(oemName);
+    yield return DownloadOEMSplash(oemName);
+    yield return DownloadOEMTips(oemName);
+    CreateOEMService(OEMProfile);
+
     // Done!
 
     IsInitialized = true;
