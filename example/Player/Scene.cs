@@ -49,9 +49,20 @@ static class Scene
 		// the 3D nodes sit under the managers, whose InputManager sends taps to the colliders below it
 		GameObject gunstruction = new GameObject("Gunstruction");
 		gunstruction.transform.parent = managers.transform;
-		foreach (string node in new[] { "Room_Node", SceneUtils.GunModelNodeName, SceneUtils.PartInfoNodeName, SceneUtils.AccessoriesFloatAreaNodeName })
+		foreach (string node in new[] { "Room_Node", SceneUtils.GunModelNodeName, SceneUtils.PartInfoNodeName })
 		{
 			new GameObject(node).transform.parent = gunstruction.transform;
+		}
+		// the accessories' float area, with the point where a new accessory of each category appears, above and below the gun
+		GameObject floatArea = new GameObject(SceneUtils.AccessoriesFloatAreaNodeName);
+		floatArea.transform.parent = gunstruction.transform;
+		GameObject accessoriesGroups = new GameObject("AccessoriesGroups");
+		accessoriesGroups.transform.parent = floatArea.transform;
+		foreach (var spawn in new[] { ("RedDot", 0f, 13f, -4f), ("FlashLight", 0f, 13f, -14f), ("Scope", 0f, 13f, 8f), ("MountOptic", 0f, -13f, -4f) })
+		{
+			GameObject point = new GameObject(SceneUtils.AccessorySpawnPointPrefix + spawn.Item1);
+			point.transform.parent = accessoriesGroups.transform;
+			point.transform.position = new Vector3(spawn.Item2, spawn.Item3, spawn.Item4);
 		}
 		Light lowResLight = new GameObject("LowResLight").AddComponent<Light>();
 		lowResLight.transform.parent = gunstruction.transform;

@@ -1380,7 +1380,7 @@ public class AccessoriesManagerMode : Mode
 									GameObject.Destroy(child.gameObject);
 								}
 
-								ModeManager.ExitCurrentMode();
+								ModeManager.ExitCurrentMode(true);
 							}
 							break;
 						}
