@@ -41,6 +41,7 @@ namespace UnityEngine
 					mb.Call("Start", null);
 				}
 			}
+			Physics.SendContacts();
 			foreach (MonoBehaviour mb in Running()) if (mb.started) mb.Call("Update", null);
 			ResumeCoroutines(false);
 			Animations.Advance(Time.deltaTime);

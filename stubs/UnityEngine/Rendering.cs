@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.dll): cameras, lights, renderers, meshes, materials, shaders,
 // textures, colliders and physics, animation and audio. There is no renderer: these keep the values set on
-// them; the camera projects for real, colliders and Physics.Raycast intersect rays with their bounds.
+// them; the camera projects for real, colliders and Physics.Raycast intersect rays with their bounds, and colliders
+// whose bounds overlap send the collision messages.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -288,11 +289,13 @@ namespace UnityEngine
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
+	// the object hit is the rigidbody's when the collider has one, as the engine reports it
 	public class Collision
 	{
 		public Collider collider;
-		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
+		internal Rigidbody body;
+		public GameObject gameObject { get { return body != null ? body.gameObject : collider != null ? collider.gameObject : null; } }
+		public Transform transform { get { return gameObject != null ? gameObject.transform : null; } }
 	}
 
 	public struct LayerMask
@@ -339,6 +342,69 @@ namespace UnityEngine
 				}
 			}
 			return found;
+		}
+
+		static readonly List<KeyValuePair<Collider, Collider>> contacts = new List<KeyValuePair<Collider, Collider>>();
+
+		// no simulation moves anything: a pair of enabled colliders of which one belongs to a rigidbody (on its object or
+		// a parent) and the other does not belong to the same one starts or stops touching when their bounds start or
+		// stop overlapping; each side's rigidbody object (or the collider's, without one) gets OnCollisionEnter / Exit
+		internal static void SendContacts()
+		{
+			List<Collider> colliders = new List<Collider>();
+			foreach (GameObject go in GameObject.SceneObjects())
+			{
+				if (!go.activeInHierarchy) continue;
+				foreach (Collider c in go.GetComponents<Collider>()) if (c.enabled) colliders.Add(c);
+			}
+			Rigidbody[] bodies = colliders.ConvertAll(AttachedRigidbody).ToArray();
+			Bounds[] bounds = colliders.ConvertAll(c => c.bounds).ToArray();
+			List<KeyValuePair<Collider, Collider>> touching = new List<KeyValuePair<Collider, Collider>>();
+			for (int i = 0; i < colliders.Count; i++)
+			{
+				for (int j = i + 1; j < colliders.Count; j++)
+				{
+					if ((bodies[i] == null && bodies[j] == null) || bodies[i] == bodies[j] || !Overlap(bounds[i], bounds[j])) continue;
+					touching.Add(new KeyValuePair<Collider, Collider>(colliders[i], colliders[j]));
+				}
+			}
+			foreach (KeyValuePair<Collider, Collider> pair in contacts.ToArray())
+			{
+				if (touching.Contains(pair)) continue;
+				contacts.Remove(pair);
+				Send("OnCollisionExit", pair.Key, pair.Value);
+			}
+			foreach (KeyValuePair<Collider, Collider> pair in touching)
+			{
+				if (contacts.Contains(pair)) continue;
+				contacts.Add(pair);
+				Send("OnCollisionEnter", pair.Key, pair.Value);
+			}
+		}
+
+		static Rigidbody AttachedRigidbody(Collider c)
+		{
+			for (Transform t = c.transform; t != null; t = t.parent)
+			{
+				Rigidbody body = t.GetComponent<Rigidbody>();
+				if (body != null) return body;
+			}
+			return null;
+		}
+
+		static bool Overlap(Bounds a, Bounds b)
+		{
+			Vector3 aLo = a.min, aHi = a.max, bLo = b.min, bHi = b.max;
+			for (int i = 0; i < 3; i++) if (aHi[i] <= bLo[i] || bHi[i] <= aLo[i]) return false;
+			return true;
+		}
+
+		static void Send(string message, Collider a, Collider b)
+		{
+			Rigidbody bodyA = a != null ? AttachedRigidbody(a) : null, bodyB = b != null ? AttachedRigidbody(b) : null;
+			Collision hitB = new Collision { collider = b, body = bodyB }, hitA = new Collision { collider = a, body = bodyA };
+			if (a != null && hitA.gameObject != null && hitB.gameObject != null) hitA.gameObject.SendMessage(message, hitB, SendMessageOptions.DontRequireReceiver);
+			if (b != null && hitB.gameObject != null && hitA.gameObject != null) hitB.gameObject.SendMessage(message, hitA, SendMessageOptions.DontRequireReceiver);
 		}
 
 		internal static Bounds WorldBounds(Transform t, Bounds local)
