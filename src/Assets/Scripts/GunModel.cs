@@ -1826,7 +1826,7 @@ public class GunModel : MonoBehaviour {
 			if (bundlePart.parentPartIndex > 0 && componentsByBundlePartsIndex.ContainsKey(bundlePart.parentPartIndex)) {
 				//there is a numeric reference to a parent that has already been instantiated - use it
 				componentParent = componentsByBundlePartsIndex[bundlePart.parentPartIndex];
-			} else if (bundlePart.parentPartCategory == null) {//check to see if there is no parent category specified - for root parts
+			} else if (bundlePart.parentPartCategory != null) {//check to see if there is no parent category specified - for root parts
 				componentParent = GetCategoryPart(bundlePart.parentPartCategory);
 			}
 			//also try to see if there's an existing part with the same category and mountPoint - we'll search for this later if parent fails

@@ -218,7 +218,8 @@ public class NewPartsMode : Mode
         yield return WebUtils.singleton.StartCoroutine(request.WaitForDownloadRequest());
 
         XmlNode rootNode = XML.LoadRootXmlNode(request.Text, "NewPartList");
-        if (rootNode == null) {
+        if (rootNode == null || rootNode.ChildNodes.Count == 0) {
+            downloadingState = DownloadingState.Failed;
             yield break;
         }
 

@@ -889,7 +889,7 @@ public class VendorSelectMode : Mode
 						// We just don't want to make it crash, if somehow Metadata is doesn't have a value
 					if(dispType>3)
 					{
-						int metadataIndex = dispType - 3;
+						int metadataIndex = dispType - 5;
 						
 						if(metadataIndex < MetadataNames.Count)
 						{
