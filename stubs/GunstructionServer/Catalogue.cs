@@ -133,7 +133,8 @@ static class Catalogue
 		return new XElement(name, new XAttribute("x", xyz[0]), new XAttribute("y", xyz[1]), new XAttribute("z", xyz[2]));
 	}
 
-	static IResult Xml(XElement root)
+	// an XML answer, as the game's parsers read it (the save scripts answer the same way)
+	public static IResult Xml(XElement root)
 	{
 		return Results.Text(root.ToString(), "text/xml");
 	}

@@ -34,11 +34,11 @@ static class SavedGuns
 		{
 			switch (name)
 			{
-				case "saveGun.html": return Xml(new XElement("SavedGuns", Save(store, form)));
+				case "saveGun.html": return Catalogue.Xml(new XElement("SavedGuns", Save(store, form)));
 				case "sharedGun.html": return Shared(store, form["id"], gun => gun);
 				case "sharedGunType.html": return Shared(store, form["id"], gun => new XElement("SavedGun", gun.Element("Data").Element("Gun"), gun.Element("Data").Element("Caliber")));
-				case "backpack.html": return Xml(Backpack(store, Number(form["userId"]), Number(form["gunID"])));
-				case "saveOwned.html": return Xml(SaveOwned(store, form));
+				case "backpack.html": return Catalogue.Xml(Backpack(store, Number(form["userId"]), Number(form["gunID"])));
+				case "saveOwned.html": return Catalogue.Xml(SaveOwned(store, form));
 				default: return null;
 			}
 		}
@@ -90,7 +90,7 @@ static class SavedGuns
 	{
 		string file = Guid.TryParse(id, out Guid guid) ? Path.Combine(store, "guns", guid.ToString().ToUpperInvariant() + ".xml") : null;
 		if (file == null || !File.Exists(file)) return Results.NotFound();
-		return Xml(change(XElement.Load(file)));
+		return Catalogue.Xml(change(XElement.Load(file)));
 	}
 
 	static XElement Backpack(string store, int user, int gunId)
@@ -118,10 +118,5 @@ static class SavedGuns
 	static int Number(string value)
 	{
 		return int.TryParse(value, out int n) ? n : 0;
-	}
-
-	static IResult Xml(XElement root)
-	{
-		return Results.Text(root.ToString(), "text/xml");
 	}
 }

@@ -73,7 +73,7 @@ public class BackpackTests
 	{
 		using (new Server())
 		{
-			string shared = Player.Run(Paths.NewFolder(), "frames 30\npress CLOSE\npress R700\nframes 40\npress VIEW HERO GUN\nframes 3\npress BACKPACK\nframes 5\npress SAVED GUNS\npress GET SHARE LINK\nframes 10\nscreen\n");
+			string shared = Player.Run(Paths.NewFolder(), MenuTests.ToR700HeroGun + "press BACKPACK\nframes 5\npress SAVED GUNS\npress GET SHARE LINK\nframes 10\nscreen\n");
 			string link = "http://localhost/gunstruction/?guid=" + Guid(Player.After(shared, "screen"));
 			string output = Player.Run(Paths.NewFolder(), "frames 30\npress CLOSE\npress OPEN SHARED LINK\nclick 512 556\ntype " + link + "\nframes 80\nstate\n");
 			Assert.Contains("sharedGunType.html", output);

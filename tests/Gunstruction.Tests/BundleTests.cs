@@ -4,7 +4,7 @@ using Xunit;
 // J16-J18: bundle select and bundle info, the vendor templates and the new parts list.
 public class BundleTests
 {
-	const string ToUpperBundles = MenuTests.ToHeroGun + "press EXPLODE\nframes 40\ntap Button_Upper_Mesh\nframes 30\ntap Button_Bundle_UpperReceiver_Mesh\nframes 40\n";
+	const string ToUpperBundles = MenuTests.ToHeroGun + ExplodeTests.Explode + "tap Button_Upper_Mesh\nframes 30\ntap Button_Bundle_UpperReceiver_Mesh\nframes 40\n";
 
 	[Fact]
 	public void BundleSelectPreviewsShowsInfoCancelsAndAttaches()

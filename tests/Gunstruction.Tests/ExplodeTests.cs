@@ -3,8 +3,11 @@ using Xunit;
 // J12-J15, J27: the explode view, part select, filters, part info and the buy links, from the hero gun in the viewer.
 public class ExplodeTests
 {
-	const string ToExplode = MenuTests.ToHeroGun + "press EXPLODE\nframes 40\n";
-	const string ToBarrels = ToExplode + "tap Button_Upper_Mesh\nframes 30\ntap Button_Barrel_Mesh\nframes 40\n";
+	// from the model viewer to the explode view, and on to the upper's barrels
+	public const string Explode = "press EXPLODE\nframes 40\n";
+	public const string ExplodeToBarrels = Explode + "tap Button_Upper_Mesh\nframes 30\ntap Button_Barrel_Mesh\nframes 40\n";
+	const string ToExplode = MenuTests.ToHeroGun + Explode;
+	const string ToBarrels = MenuTests.ToHeroGun + ExplodeToBarrels;
 
 	static string Line(string state, string start)
 	{
@@ -45,7 +48,7 @@ public class ExplodeTests
 	{
 		using (new Server())
 		{
-			string output = Player.Run(Paths.NewFolder(), "frames 30\npress CLOSE\npress R700\nframes 40\npress VIEW HERO GUN\nframes 3\npress EXPLODE\nframes 40\n"
+			string output = Player.Run(Paths.NewFolder(), MenuTests.ToR700HeroGun + Explode
 				+ "tap Button_StockGroup_Mesh\nframes 30\ntap Button_ReceiverExtension_Mesh\nframes 40\npress IMG_R700_RE_MilSpec\nframes 20\npress SELECT\nframes 20\nstate\n");
 			string state = Player.After(output, "state");
 			Assert.Contains("part 5601 ReceiverExtension", state);

@@ -6,6 +6,7 @@ public class MenuTests
 	// from the start to the AR15 main menu with its catalogue downloaded and the hero gun built
 	public const string ToAR15 = "frames 30\npress CLOSE\npress AR15\nframes 40\n";
 	public const string ToHeroGun = ToAR15 + "press VIEW HERO GUN\nframes 3\n";
+	public const string ToR700HeroGun = "frames 30\npress CLOSE\npress R700\nframes 40\npress VIEW HERO GUN\nframes 3\n";
 
 	[Fact]
 	public void PickingAPlatformDownloadsTheCatalogueAndBuildsTheHeroGun()

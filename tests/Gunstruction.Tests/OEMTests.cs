@@ -6,7 +6,7 @@ public class OEMTests
 {
 	const string Url = "--url";
 	const string Partner = "http://localhost/gunstruction/index.html?oem=ridgeline";
-	const string ToBarrels = "press EXPLODE\nframes 40\ntap Button_Upper_Mesh\nframes 30\ntap Button_Barrel_Mesh\nframes 40\n";
+	const string ToBarrels = ExplodeTests.ExplodeToBarrels;
 
 	[Fact]
 	public void APartnerStartShowsItsBrandPlatformsPricesAndStockAndBuysThroughItsShop()
