@@ -11,18 +11,20 @@ public class BundleTests
 	{
 		using (new Server())
 		{
-			string output = Player.Run(Paths.NewFolder(), ToUpperBundles + "screen\npress IMG_AR15_Bundle_Upper11\nframes 20\nstate\npress INFO\nframes 10\nscreen\n"
+			string output = Player.Run(Paths.NewFolder(), ToUpperBundles + "screen\npress IMG_AR15_Bundle_Upper11\nframes 20\nstate\nscreen\npress INFO\nframes 10\nscreen\n"
 				+ "press Dealer_Frontier\npress BACK\nframes 10\npress BACK\nframes 2\npress NO\nframes 20\nstate\n"
 				+ "tap Button_Bundle_UpperReceiver_Mesh\nframes 40\npress IMG_AR15_Bundle_Upper11\nframes 20\npress SELECT\nframes 20\nstate\n");
 			string list = Player.After(output, "screen");
 			Assert.Contains("[IMG_AR15_Bundle_Upper16]", list);
 			Assert.Contains("[IMG_AR15_Bundle_Upper11]", list);
 			Assert.DoesNotContain("[IMG_AR15_Bundle_Upper300]", list);
+			Assert.Contains("\"Corvid 11.5in Complete Upper\"", Player.After(output, "screen", 2));
+			Assert.DoesNotContain("\"REMOVE\"", Player.After(output, "screen", 2));
 			string preview = Player.After(output, "state");
 			Assert.Contains("mode BundleSelect Active", preview);
 			Assert.Contains("gun originalGun_Copy", preview);
 			Assert.Contains("part 202 UpperReceiver \"CD-15 Billet Upper Receiver\"", preview);
-			string info = Player.After(output, "screen", 2);
+			string info = Player.After(output, "screen", 3);
 			Assert.Contains("\"Corvid 11.5in Complete Upper\"", info);
 			Assert.Contains("\"$899.00\"", info);
 			Assert.Contains("\"11.5in 5.56 NATO Carbine Barrel\"", info);
@@ -46,11 +48,12 @@ public class BundleTests
 		using (new Server())
 		{
 			string output = Player.Run(Paths.NewFolder(), MenuTests.ToAR15 + "press BUILD\npress BUILD OPTIONS\npress TEMPLATE\nframes 30\nscreen\n"
-				+ "press Thumb_Corvid\nframes 3\npress SELECT\nframes 30\nscreen\npress IMG_AR15_FG_CD15SBR\nframes 40\nscreen\nstate\n"
+				+ "press Thumb_Corvid\nframes 3\npress Logo_Corvid\npress SELECT\nframes 30\nscreen\npress IMG_AR15_FG_CD15SBR\nframes 40\nscreen\nstate\n"
 				+ "press BACK\nframes 3\nscreen\npress SELECT\nframes 30\npress IMG_AR15_FG_CD15SBR\nframes 40\npress SELECT\nframes 20\nstate\n");
 			string vendors = Player.After(output, "screen");
 			Assert.Contains("[Thumb_Ridgeline]", vendors);
 			Assert.Contains("[Thumb_Corvid]", vendors);
+			Assert.Contains("OpenURL https://corvid.example/", Player.After(output, "press Logo_Corvid"));
 			string guns = Player.After(output, "screen", 2);
 			Assert.Contains("[IMG_AR15_FG_CD15SBR]", guns);
 			Assert.DoesNotContain("[IMG_AR15_FG_CD300]", guns);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Xunit;
 
 // J2, J7-J11: a platform's main menu (MainMenuMode), the hero gun, a scratch build, the model viewer, its camera and statistics.
@@ -14,8 +15,9 @@ public class MenuTests
 		using (new Server())
 		{
 			string data = Paths.NewFolder();
-			string output = Player.Run(data, ToAR15 + "state\n");
+			string output = Player.Run(data, ToAR15 + "state\nscreen\n");
 			string state = Player.After(output, "state");
+			Assert.DoesNotContain("Dynamic Text", Player.After(output, "screen"));
 			Assert.Contains("mode MainMenu Active", state);
 			Assert.Contains("hero HeroGun - Gunstruction AR15 Carbine", state);
 			Assert.Contains("part 101 LowerReceiver \"RA-15 Forged Lower Receiver\" parent - ", state);
@@ -86,6 +88,12 @@ public class MenuTests
 			Assert.Contains("platform AR15 LowerReceiver cal300blk", state);
 			Assert.Contains("part 391 Barrel \"Standard .300 BLK Barrel\" parent 290 at MNT_Barrel scratch", state);
 			Assert.DoesNotContain("MuzzleDevice", state);
+
+			output = Player.Run(Paths.NewFolder(), "frames 30\npress CLOSE\npress R700\nframes 40\npress BUILD\npress BUILD OPTIONS\nscreen\npress .308 WIN\npress SCRATCH\nframes 20\nstate\n");
+			Assert.True(Player.Shows(Player.After(output, "screen"), "Button", ".308 WIN"));
+			Assert.False(Player.Shows(Player.After(output, "screen"), "Button", ".22LR"));
+			Assert.Contains("mode ModelViewer Active", Player.After(output, "state"));
+			Assert.Contains("part 5090 Receiver \"Standard Receiver\"", Player.After(output, "state"));
 		}
 	}
 
@@ -94,12 +102,14 @@ public class MenuTests
 	{
 		using (new Server())
 		{
-			string output = Player.Run(Paths.NewFolder(), ToHeroGun + "state\ndrag 500 400 700 400 10\nstate\npinch 512 384 100 300 10\nstate\nkey LeftArrow 10\nstate\nkey Space\nstate\n");
+			string output = Player.Run(Paths.NewFolder(), ToHeroGun + "state\npinch 512 384 300 100 10\nstate\ndrag 500 400 700 400 10\nstate\npinch 512 384 100 300 10\nstate\nkey LeftArrow 10\nstate\nkey Space\nstate\n");
 			string start = Player.After(output, "state").Split("camera ")[1].Split('\n')[0];
-			string orbited = Player.After(output, "state", 2).Split("camera ")[1].Split('\n')[0];
-			string zoomed = Player.After(output, "state", 3).Split("camera ")[1].Split('\n')[0];
-			string panned = Player.After(output, "state", 4).Split("camera ")[1].Split('\n')[0];
-			string reset = Player.After(output, "state", 5).Split("camera ")[1].Split('\n')[0];
+			string zoomedOut = Player.After(output, "state", 2).Split("camera ")[1].Split('\n')[0];
+			string orbited = Player.After(output, "state", 3).Split("camera ")[1].Split('\n')[0];
+			string zoomed = Player.After(output, "state", 4).Split("camera ")[1].Split('\n')[0];
+			string panned = Player.After(output, "state", 5).Split("camera ")[1].Split('\n')[0];
+			string reset = Player.After(output, "state", 6).Split("camera ")[1].Split('\n')[0];
+			Assert.True(double.Parse(zoomedOut.Split(',')[0].TrimStart('('), CultureInfo.InvariantCulture) < double.Parse(start.Split(',')[0].TrimStart('('), CultureInfo.InvariantCulture));
 			Assert.NotEqual(start.Split(") (")[1], orbited.Split(") (")[1]);
 			Assert.NotEqual(orbited.Split(") (")[0], zoomed.Split(") (")[0]);
 			Assert.Equal(zoomed.Split(") (")[1], panned.Split(") (")[1]);

@@ -42,6 +42,9 @@ public class ViewerModesTests
 			string exploded = Player.After(output, "state", 8);
 			Assert.Contains("parent 201 at Barrel finish", Part(exploded, "301"));
 			Assert.Contains("parent 1101 at SlidingStock finish", Part(exploded, "1201"));
+
+			output = Player.Run(Paths.NewFolder(), MenuTests.ToR700HeroGun + "press PAINT\nframes 3\npress COLORS\nclick 174 606\ntap R700_CHS_Precision_Mesh\npress EXPLODE\nwait 3\nstate\n");
+			Assert.Contains("parent 5001 at Chassis finish R700_CHS_Precision_Mesh SWAP_Diffuse RGBA(0.660, 0.550, 0.400, 1.000)", Part(Player.After(output, "state"), "5401"));
 		}
 	}
 
@@ -59,6 +62,9 @@ public class ViewerModesTests
 			string back = Player.After(output, "state", 5);
 			Assert.Contains("mode ModelViewer Active", back);
 			Assert.Contains("finish AR15_SS_Carbine_Mesh SWAP_Diffuse", Part(back, "1201"));
+
+			output = Player.Run(Paths.NewFolder(), MenuTests.ToR700HeroGun + "press ANIMATE\nframes 2\ntap R700_BLT_R7_Mesh\nstate\n");
+			Assert.EndsWith("animation Bolt_Close playing", Part(Player.After(output, "state"), "5201"));
 		}
 	}
 
@@ -73,7 +79,7 @@ public class ViewerModesTests
 			Assert.Contains("mode AimDownSight Active", aim);
 			Assert.Contains("camera (0.0, 3.5, 16.0) (0.0, 180.0, 0.0) fov 30", aim);
 			Assert.Contains("mode ModelViewer Active", Player.After(output, "state", 2));
-			Assert.Contains("camera (-55.0, 8.0, 0.0) (8.3, 90.0, 0.0) fov 40", Player.After(output, "state", 2));
+			Assert.Contains("camera (-49.0, 7.0, -0.0) (8.1, 90.0, 0.0) fov 40", Player.After(output, "state", 2));
 			Assert.Contains("mode ModularPart Active", Player.After(output, "state", 3));
 			Assert.True(Player.Shows(Player.After(output, "screen"), "Button", "BACK"));
 			Assert.Contains("mode ModelViewer Active", Player.After(output, "state", 4));
