@@ -53,12 +53,12 @@ static class Scene
 		{
 			new GameObject(node).transform.parent = gunstruction.transform;
 		}
-		// the accessories' float area, with the point where a new accessory of each category appears, above and below the gun
+		// the accessories' float area, with the point where a new accessory of each category appears, above and below the gun (a light's mount on the light's tube)
 		GameObject floatArea = new GameObject(SceneUtils.AccessoriesFloatAreaNodeName);
 		floatArea.transform.parent = gunstruction.transform;
 		GameObject accessoriesGroups = new GameObject("AccessoriesGroups");
 		accessoriesGroups.transform.parent = floatArea.transform;
-		foreach (var spawn in new[] { ("RedDot", 0f, 13f, -4f), ("FlashLight", 0f, 13f, -14f), ("Scope", 0f, 13f, 8f), ("MountOptic", 0f, -13f, -4f) })
+		foreach (var spawn in new[] { ("RedDot", 0f, 13f, -4f), ("FlashLight", 0f, 13f, -14f), ("Scope", 0f, 13f, 8f), ("MountOptic", 0f, -13f, -4f), ("MountLight", 0f, 12f, -14f) })
 		{
 			GameObject point = new GameObject(SceneUtils.AccessorySpawnPointPrefix + spawn.Item1);
 			point.transform.parent = accessoriesGroups.transform;
