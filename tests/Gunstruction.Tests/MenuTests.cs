@@ -89,9 +89,11 @@ public class MenuTests
 			Assert.Contains("part 391 Barrel \"Standard .300 BLK Barrel\" parent 290 at MNT_Barrel scratch", state);
 			Assert.DoesNotContain("MuzzleDevice", state);
 
-			output = Player.Run(Paths.NewFolder(), "frames 30\npress CLOSE\npress R700\nframes 40\npress BUILD\npress BUILD OPTIONS\nscreen\npress .308 WIN\npress SCRATCH\nframes 20\nstate\n");
+			output = Player.Run(Paths.NewFolder(), "frames 30\npress CLOSE\npress R700\nframes 40\npress BUILD\npress BUILD OPTIONS\nscreen\npress BUILD\nscreen\n"
+				+ "press BUILD\npress BUILD OPTIONS\npress .308 WIN\npress SCRATCH\nframes 20\nstate\n");
 			Assert.True(Player.Shows(Player.After(output, "screen"), "Button", ".308 WIN"));
 			Assert.False(Player.Shows(Player.After(output, "screen"), "Button", ".22LR"));
+			Assert.False(Player.Shows(Player.After(output, "screen", 2), "Button", ".308 WIN"));
 			Assert.Contains("mode ModelViewer Active", Player.After(output, "state"));
 			Assert.Contains("part 5090 Receiver \"Standard Receiver\"", Player.After(output, "state"));
 		}
