@@ -20,6 +20,12 @@ public class BackpackTests
 	const string RemoveFlashlight = "click 604 629\n";
 	const string PayForBundle = "click 839 146\ntype 1500\nkey Return\n";
 
+	// pastes a shared link into the platform menu's link field
+	static string Paste(string link)
+	{
+		return "frames 30\npress CLOSE\npress OPEN SHARED LINK\nclick 512 556\ntype " + link + "\nframes 80\n";
+	}
+
 	static string Guid(string text)
 	{
 		return Regex.Match(text, "\\?guid=([0-9A-F-]{36})").Groups[1].Value;
@@ -73,9 +79,13 @@ public class BackpackTests
 	{
 		using (new Server())
 		{
-			string shared = Player.Run(Paths.NewFolder(), MenuTests.ToR700HeroGun + "press BACKPACK\nframes 5\npress SAVED GUNS\npress GET SHARE LINK\nframes 10\nscreen\n");
-			string link = "http://localhost/gunstruction/?guid=" + Guid(Player.After(shared, "screen"));
-			string output = Player.Run(Paths.NewFolder(), "frames 30\npress CLOSE\npress OPEN SHARED LINK\nclick 512 556\ntype " + link + "\nframes 80\nstate\n");
+			// a link to a gun the server doesn't have ends in the failure message, and the platform picked next loads its own hero gun
+			string shared = Player.Run(Paths.NewFolder(), Paste("http://localhost/gunstruction/?guid=01234567-89AB-CDEF-0123-456789ABCDEF") + "screen\n" +
+				MenuTests.ToR700HeroGun + "state\npress BACKPACK\nframes 5\npress SAVED GUNS\npress GET SHARE LINK\nframes 10\nscreen\n");
+			Assert.Contains("FAILED TO DOWNLOAD", Player.After(shared, "screen"));
+			Assert.Contains("gun HeroGun - Gunstruction R700 Precision Rifle_Copy", Player.After(shared, "state"));
+			string link = "http://localhost/gunstruction/?guid=" + Guid(Player.After(shared, "screen", 2));
+			string output = Player.Run(Paths.NewFolder(), Paste(link) + "state\n");
 			Assert.Contains("sharedGunType.html", output);
 			string state = Player.After(output, "state");
 			Assert.Contains("mode ModelViewer Active", state);

@@ -618,6 +618,9 @@ public class MainerMenuMode : Mode
       if (!string.IsNullOrEmpty(savedGunResult.error))
       {
         Debug.LogWarning("[MainerMenu] ShareCurrentGunType Failed to save specified gun: " + savedGunResult.error);
+        WebUtils.singleton.ClearSharedGun();
+        UIManager.DisplayDownloadingScene(false, false);
+        UIManager.DisplayMessageScene(downloadingFailedMessage, "DownloadFailed", string.Empty);
         yield break;
       }
 
