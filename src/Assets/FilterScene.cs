@@ -42,7 +42,7 @@ public class FilterScene : UIScene
 		{
 			if (dd.enabled)
 			{
-				string _filterName = dd.dropDown_L.name;
+				string _filterName = dd.name;
 				string _filterDisplayField = dd.dropDown_L.GetValue ();
 				string _filterCategory = null;
 				foreach (KeyValuePair<string,DropdownInformation> kp in dropDowns)
@@ -70,7 +70,7 @@ public class FilterScene : UIScene
 		{
 			if(dd.enabled)
 			{
-				string _filterName		 = dd.dropDown_L.name;
+				string _filterName		 = dd.name;
 				string _filterDisplayField	 = dd.dropDown_L.GetValue();
 				string _filterCategory		 = null;
 				

@@ -35,11 +35,14 @@ public class ExplodeTests
 	{
 		using (new Server())
 		{
-			string output = Player.Run(Paths.NewFolder(), ToExplode + "tap Button_Lower_Mesh\nframes 30\ntap Button_Stock_Mesh\nframes 40\npress IMG_AR15_STK_A2\nframes 20\npress SELECT\nframes 20\nstate\n");
+			string output = Player.Run(Paths.NewFolder(), ToExplode + "tap Button_Lower_Mesh\nframes 30\ntap Button_Stock_Mesh\nframes 40\npress IMG_AR15_STK_A2\nframes 20\npress SELECT\nframes 20\nstate\n"
+				+ "tap Button_Stock_Mesh\nframes 40\npress IMG_AR15_STK_Precision\nframes 20\npress SELECT\nframes 20\nstate\n");
 			string state = Player.After(output, "state");
 			Assert.Contains("part 1301 Stock \"A2 Fixed Rifle Stock\" parent 101", state);
 			Assert.DoesNotContain("ReceiverExtension", state);
 			Assert.DoesNotContain("SlidingStock", state);
+			// a stock whose catalogue finish is a camo attaches with it
+			Assert.Contains("part 1302 Stock \"Polymer Works Fixed Precision Stock\" parent 101 at Stock finish AR15_STK_Precision_Mesh SWAP_Camo Camo_Woodland", Player.After(output, "state", 2));
 		}
 	}
 
@@ -110,7 +113,9 @@ public class ExplodeTests
 		{
 			string output = Player.Run(Paths.NewFolder(), ToBarrels + "press FILTER\nclick 302 184\npress Price Max\nclick 947 184\npress 250.00\n"
 				+ "click 302 245\npress Manufacturer\nclick 947 245\npress Ridgeline Arms\npress APPLY\nframes 3\nscreen\npress FILTER\nscreen\n"
-				+ "click 71 184\nclick 71 245\npress APPLY\nframes 3\nscreen\n");
+				+ "click 71 184\nclick 71 245\npress APPLY\nframes 3\nscreen\n"
+				+ "press BACK\nframes 5\ntap Button_MuzzleDevice_Mesh\nframes 40\npress FILTER\nclick 302 368\npress Thread Pitch\nclick 947 368\npress 1/2x28\npress APPLY\nframes 3\n"
+				+ "press FILTER\nscreen\nclick 302 184\npress Price Min\nclick 947 184\npress 100.00\npress APPLY\nframes 3\nscreen\n");
 			string narrowed = Player.After(output, "screen");
 			Assert.Contains("[IMG_AR15_BBL_556_16]", narrowed);
 			Assert.DoesNotContain("[IMG_AR15_BBL_556_11]", narrowed);
@@ -120,6 +125,11 @@ public class ExplodeTests
 			Assert.Contains("\"Ridgeline Arms\"", reopened);
 			Assert.Contains("\"X\"", reopened);
 			Assert.Contains("[IMG_AR15_BBL_556_11]", Player.After(output, "screen", 3));
+			// a filter on a metadata field (the muzzle devices' Thread Pitch, in their Type row) reopens ticked and the next APPLY keeps it
+			Assert.Contains("Button       51   353    41    31 \"X\"", Player.After(output, "screen", 4));
+			Assert.Contains("adding filterField: ThreadPitch value: 1/2x28", Player.After(output, "press APPLY", 4));
+			// a filter that matches nothing empties the list
+			Assert.DoesNotContain("[IMG_AR15_MD_", Player.After(output, "screen", 5));
 		}
 	}
 
@@ -129,7 +139,8 @@ public class ExplodeTests
 		using (new Server())
 		{
 			string output = Player.Run(Paths.NewFolder(), ToBarrels + "press INFO\nframes 10\nscreen\npress GEAR LOCKER\npress Dealer_GunsmithDepot\npress BACK\nframes 5\n"
-				+ "press BUY\nscreen\npress Dealer_Frontier\npress CLOSE\n");
+				+ "press BUY\nscreen\npress Dealer_Frontier\npress CLOSE\n"
+				+ "press BACK\nframes 30\ntap Button_Bundle_UpperReceiver_Mesh\nframes 40\npress IMG_AR15_Bundle_Upper11\nframes 20\npress INFO\nframes 10\npress GEAR LOCKER\n");
 			string info = Player.After(output, "screen");
 			Assert.Contains("\"16in 5.56 NATO Mid-Length Barrel\"", info);
 			Assert.Contains("\"$229.99\"", info);
@@ -140,6 +151,10 @@ public class ExplodeTests
 			Assert.Contains("OpenURL https://gunsmithdepot.example/p/301", Player.After(output, "press Dealer_GunsmithDepot"));
 			Assert.Contains("[Dealer_Frontier]", Player.After(output, "screen", 2));
 			Assert.Contains("OpenURL https://frontier.example/item/301", Player.After(output, "press Dealer_Frontier"));
+			// a bundle's gear locker after the part's opens the bundle's link alone
+			string bundleLocker = Player.After(output, "press GEAR LOCKER", 2);
+			Assert.Contains("OpenURL https://www.gearsite.example/gear-locker/gearLockerItem.html?i=0", bundleLocker);
+			Assert.DoesNotContain("i=4301", bundleLocker);
 		}
 	}
 }

@@ -320,10 +320,10 @@ public class ImageSelectScene : UIScrollViewScene {
             Debug.LogWarning("[ImageSelectScene] Unable to add to scene due to missing ui elements");
             return;
         }
+        Clear();
         if (selectionDatum.Count <= 0) {
             return;
         }
-        Clear();
         selectionMapping.Clear();
         float xOffset = selectionButton.boundingBox.width;
         int count = 0;

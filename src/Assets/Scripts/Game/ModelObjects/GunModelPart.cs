@@ -291,7 +291,7 @@ public class GunModelPart : MonoBehaviour
                 SetCamo(camoSwatch, camoScale, false, false);
             }
 
-            if (!string.IsNullOrEmpty(_originalGunModelPart.colorSwatch.name))
+            if (IsValidColorSwatch(_originalGunModelPart.colorSwatch))
             {
                 colorSwatch = _originalGunModelPart.colorSwatch;
                 SetColor(colorSwatch, false, false);

@@ -290,6 +290,7 @@ public class BundleInfoMode : Mode
 			{
 				element2.hidden = false;
 				UIButton uIButton = (UIButton)element2;
+				uIButton.pressEvents.Clear();
 				uIButton.pressEvents.Add(new UIEvent("LaunchURL", GearLocker_URL + this.selectedBundle.gearLockerID));
 				continue;
 			}
