@@ -12,7 +12,7 @@ public class BundleTests
 		using (new Server())
 		{
 			string output = Player.Run(Paths.NewFolder(), ToUpperBundles + "screen\npress IMG_AR15_Bundle_Upper11\nframes 20\nstate\npress INFO\nframes 10\nscreen\n"
-				+ "press Dealer_Frontier\npress BACK\nframes 10\npress BACK\nframes 2\npress NO\nframes 20\nstate\n"
+				+ "press Dealer_Frontier\npress BACK\nframes 10\npress BACK\nframes 2\npress NO\nframes 20\nstate\nscreen\n"
 				+ "tap Button_Bundle_UpperReceiver_Mesh\nframes 40\npress IMG_AR15_Bundle_Upper11\nframes 20\npress SELECT\nframes 20\nstate\n");
 			string list = Player.After(output, "screen");
 			Assert.Contains("[IMG_AR15_Bundle_Upper16]", list);
@@ -31,10 +31,10 @@ public class BundleTests
 			Assert.Contains("mode Explode Active", cancelled);
 			Assert.Contains("msrp 1849.99 bundles 1", cancelled);
 			Assert.Contains("part 201 UpperReceiver \"RA-15 Flat-Top Upper Receiver\" parent 101 at UpperReceiver finish AR15_UPR_RA15_Mesh", cancelled);
+			Assert.Contains("Label       819    31   184    38 \"$1849.99\"", Player.After(output, "screen", 3));
 			string attached = Player.After(output, "state", 3);
 			Assert.Contains("mode Explode Active", attached);
-			Assert.Contains("bundles 2", attached);
-			Assert.DoesNotContain("msrp 1849.99", attached);
+			Assert.Contains("msrp 2748.99 bundles 2", attached);
 			Assert.Contains("part 202 UpperReceiver", attached);
 			Assert.DoesNotContain("part 201 ", attached);
 		}

@@ -859,6 +859,7 @@ public class BundleSelectMode : Mode
         GunModel.currentGun = originalGun;
         GunModel.currentGun.name = originalName;
         GunModel.currentGun.UnghostAllParts();
+        GunModel.currentGun.CalculateTotalMSRP();
     }
 
     public void AttachSelectedPart()
@@ -869,6 +870,7 @@ public class BundleSelectMode : Mode
         }
         GunModel.currentGun.name = originalName;
         GunModel.currentGun.UnghostAllParts();
+        GunModel.currentGun.CalculateTotalMSRP();
         IXTADOR.Singleton<IXTADOR.Analytics.AnalyticsManager>.Instance.BundleAttached(
             GunModel.currentGun.gunType, selectedBundle);
     }
