@@ -39,6 +39,7 @@ public class ScopeGroup : MonoBehaviour
 
 	public void Detach(AccessoriesManagerMode _accessoryManagerMode){
 		GunModel.currentGun.RemoveScopeGroup (this);
+		GunModel.currentGun.CalculateTotalMSRP();
 
         this.transform.parent = SceneUtils.GetAccessoriesFloatAreaTransform();
 
