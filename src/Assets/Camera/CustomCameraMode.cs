@@ -3,10 +3,10 @@
 /// </summary>
 public enum CustomCameraMode
 {
-	Static,
-	Transitioning,
-	Orbit,
-	LimitedOrbit,
-	ZPanAndZoom,
-	AimDownSight,
+    Static,
+    Transitioning,
+    Orbit,
+    LimitedOrbit,
+    ZPanAndZoom,
+    AimDownSight,
 }

@@ -3,11 +3,11 @@
 /// </summary>
 public enum DownloadingState
 {
-	Idle,
-	XmlData,
-	ImageData,
-	ModelData,
-	HeroModelData,
-	Finished,
-	Failed,
+  Idle,
+  XmlData,
+  ImageData,
+  ModelData,
+  HeroModelData,
+  Finished,
+  Failed,
 }

@@ -3,8 +3,8 @@
 /// </summary>
 public enum ModeState
 {
-	Created,
-	Active,
-	Suspended,
-	Exitting,
+  Created,
+  Active,
+  Suspended,
+  Exitting,
 }
