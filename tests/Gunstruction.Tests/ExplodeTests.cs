@@ -53,11 +53,14 @@ public class ExplodeTests
 		{
 			string output = Player.Run(Paths.NewFolder(), MenuTests.ToR700HeroGun + Explode
 				+ "tap Button_StockGroup_Mesh\nframes 30\ntap Button_ReceiverExtension_Mesh\nframes 40\npress IMG_R700_RE_MilSpec\nframes 20\npress SELECT\nframes 20\nstate\n"
+				+ "tap Button_SlidingStock_Mesh\nframes 40\npress IMG_R700_SS_Carbine\nframes 20\npress SELECT\nframes 20\ntap Button_SlidingStock_Mesh\nframes 40\npress IMG_R700_SS_Adjustable\nframes 20\npress SELECT\nframes 20\nstate\n"
 				+ "tap Button_StockAdapter_Mesh\nframes 40\npress IMG_R700_ADP_Folding\nframes 20\npress SELECT\nframes 30\ntap Button_AdapterStock_Mesh\nframes 40\npress IMG_R700_STK_Hunter\nframes 20\npress SELECT\nframes 30\nstate\n");
 			string state = Player.After(output, "state");
 			Assert.Contains("part 5601 ReceiverExtension", state);
 			Assert.DoesNotContain("part 5501 Stock", state);
-			Assert.Contains("part 5502 Stock \"Polymer Works Hunter Stock\" parent 5801", Player.After(output, "state", 2));
+			Assert.Contains("part 5702 SlidingStock \"Polymer Works Adjustable Stock\" parent 5601", Player.After(output, "state", 2));
+			Assert.DoesNotContain("part 5701", Player.After(output, "state", 2));
+			Assert.Contains("part 5502 Stock \"Polymer Works Hunter Stock\" parent 5801", Player.After(output, "state", 3));
 		}
 	}
 

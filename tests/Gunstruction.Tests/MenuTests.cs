@@ -90,12 +90,14 @@ public class MenuTests
 			Assert.DoesNotContain("MuzzleDevice", state);
 
 			output = Player.Run(Paths.NewFolder(), "frames 30\npress CLOSE\npress R700\nframes 40\npress BUILD\npress BUILD OPTIONS\nscreen\npress BUILD\nscreen\n"
-				+ "press BUILD\npress BUILD OPTIONS\npress .308 WIN\npress SCRATCH\nframes 20\nstate\n");
+				+ "press BUILD\npress BUILD OPTIONS\npress .308 WIN\npress SCRATCH\nframes 20\nstate\n"
+				+ ExplodeTests.Explode + "tap Button_Receiver_Mesh\nframes 40\npress IMG_R700_RCV_R7\nframes 20\npress SELECT\nframes 20\nstate\n");
 			Assert.True(Player.Shows(Player.After(output, "screen"), "Button", ".308 WIN"));
 			Assert.False(Player.Shows(Player.After(output, "screen"), "Button", ".22LR"));
 			Assert.False(Player.Shows(Player.After(output, "screen", 2), "Button", ".308 WIN"));
 			Assert.Contains("mode ModelViewer Active", Player.After(output, "state"));
 			Assert.Contains("part 5090 Receiver \"Standard Receiver\"", Player.After(output, "state"));
+			Assert.Contains("part 5001 Receiver \"Cascade R7 Short Action Receiver\" parent - at Receiver finish", Player.After(output, "state", 2));
 		}
 	}
 
