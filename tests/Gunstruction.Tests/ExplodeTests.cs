@@ -102,7 +102,8 @@ public class ExplodeTests
 	{
 		using (new Server())
 		{
-			string output = Player.Run(Paths.NewFolder(), ToExplode + "tap Button_Upper_Mesh\nframes 30\ntap Button_MuzzleDevice_Mesh\nframes 40\npress REMOVE\nframes 10\npress SELECT\nframes 10\nstate\n");
+			string output = Player.Run(Paths.NewFolder(), ToExplode + "tap Button_Upper_Mesh\nframes 30\ntap Button_MuzzleDevice_Mesh\nframes 40\npress REMOVE\nframes 10\nscreen\npress SELECT\nframes 10\nstate\n");
+			Assert.Contains("\"$1849.99\"", Player.After(output, "screen"));
 			Assert.DoesNotContain("MuzzleDevice", Player.After(output, "state"));
 			Assert.Contains("part 301 Barrel", Player.After(output, "state"));
 		}

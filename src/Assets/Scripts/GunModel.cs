@@ -899,7 +899,7 @@ public class GunModel : MonoBehaviour {
 			}
 			//if this part is loaded as a scratch part or it's part of a bundle, don't count it.
 			//Bundle MSRP is calculated separately.
-			if (modelPart.isScratchPart || modelPart.partOfBundle != null) {
+			if (modelPart.isScratchPart || modelPart.partOfBundle != null || modelPart.BeingDestroyed) {
 				continue;	
 			}
 			gunTotalMSRP += modelPart.partInfo.MSRPVal;
