@@ -36,13 +36,16 @@ public class ExplodeTests
 		using (new Server())
 		{
 			string output = Player.Run(Paths.NewFolder(), ToExplode + "tap Button_Lower_Mesh\nframes 30\ntap Button_Stock_Mesh\nframes 40\npress IMG_AR15_STK_A2\nframes 20\npress SELECT\nframes 20\nstate\n"
-				+ "tap Button_Stock_Mesh\nframes 40\npress IMG_AR15_STK_Precision\nframes 20\npress SELECT\nframes 20\nstate\n");
+				+ "tap Button_Stock_Mesh\nframes 40\npress IMG_AR15_STK_Precision\nframes 20\npress SELECT\nframes 20\nstate\n"
+				+ "tap Button_ReceiverExtension_Mesh\nframes 40\npress SELECT\nframes 20\nscreen\n");
 			string state = Player.After(output, "state");
 			Assert.Contains("part 1301 Stock \"A2 Fixed Rifle Stock\" parent 101", state);
 			Assert.DoesNotContain("ReceiverExtension", state);
 			Assert.DoesNotContain("SlidingStock", state);
 			// a stock whose catalogue finish is a camo attaches with it
 			Assert.Contains("part 1302 Stock \"Polymer Works Fixed Precision Stock\" parent 101 at Stock finish AR15_STK_Precision_Mesh SWAP_Camo Camo_Woodland", Player.After(output, "state", 2));
+			// the other button of the pair selected again unchanged leaves the tally at the gun's total
+			Assert.Contains("\"$1978.99\"", Player.After(output, "screen"));
 		}
 	}
 
@@ -53,11 +56,14 @@ public class ExplodeTests
 		{
 			string output = Player.Run(Paths.NewFolder(), MenuTests.ToR700HeroGun + Explode
 				+ "tap Button_StockGroup_Mesh\nframes 30\ntap Button_ReceiverExtension_Mesh\nframes 40\npress IMG_R700_RE_MilSpec\nframes 20\npress SELECT\nframes 20\nstate\n"
-				+ "tap Button_StockAdapter_Mesh\nframes 40\npress IMG_R700_ADP_Folding\nframes 20\npress SELECT\nframes 30\ntap Button_AdapterStock_Mesh\nframes 40\npress IMG_R700_STK_Hunter\nframes 20\npress SELECT\nframes 30\nstate\n");
+				+ "tap Button_StockAdapter_Mesh\nframes 40\npress IMG_R700_ADP_Folding\nframes 20\npress SELECT\nframes 30\ntap Button_AdapterStock_Mesh\nframes 40\npress IMG_R700_STK_Hunter\nframes 20\npress SELECT\nframes 30\nstate\n"
+				+ "tap Button_StockAdapter_Mesh\nframes 40\npress SELECT\nframes 30\nscreen\n");
 			string state = Player.After(output, "state");
 			Assert.Contains("part 5601 ReceiverExtension", state);
 			Assert.DoesNotContain("part 5501 Stock", state);
 			Assert.Contains("part 5502 Stock \"Polymer Works Hunter Stock\" parent 5801", Player.After(output, "state", 2));
+			// the adapter selected again unchanged leaves the tally at the gun's total
+			Assert.Contains("\"$3407.99\"", Player.After(output, "screen"));
 		}
 	}
 

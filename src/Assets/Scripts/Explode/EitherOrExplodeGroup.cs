@@ -115,6 +115,7 @@ public class EitherOrExplodeGroup : MonoBehaviour
 				// so we can safely ditch the scratch model itself and restore the original gun model.
 				Destroy(GunModel.currentGun.gameObject);
 				GunModel.currentGun = originalGun;
+				GunModel.currentGun.CalculateTotalMSRP();
 			}
 
 			// Reset scratch parts to null

@@ -125,6 +125,7 @@ public class R700ExplodeGroup : MonoBehaviour
 			Debug.Log("[EitherOrExplodeGroup] EnteredExplodeGroup - Scratch bundle did not change");
 			GameObject.Destroy(GunModel.currentGun.gameObject);
 			GunModel.currentGun = originalGun;
+			GunModel.currentGun.CalculateTotalMSRP();
 			originalGun = null;
 		}
 		
