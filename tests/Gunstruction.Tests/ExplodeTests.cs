@@ -36,13 +36,16 @@ public class ExplodeTests
 		using (new Server())
 		{
 			string output = Player.Run(Paths.NewFolder(), ToExplode + "tap Button_Lower_Mesh\nframes 30\ntap Button_Stock_Mesh\nframes 40\npress IMG_AR15_STK_A2\nframes 20\npress SELECT\nframes 20\nstate\n"
-				+ "tap Button_Stock_Mesh\nframes 40\npress IMG_AR15_STK_Precision\nframes 20\npress SELECT\nframes 20\nstate\n");
+				+ "tap Button_Stock_Mesh\nframes 40\npress IMG_AR15_STK_Precision\nframes 20\npress SELECT\nframes 20\nstate\n"
+				+ "tap Button_ReceiverExtension_Mesh\nframes 40\npress SELECT\nframes 20\nscreen\n");
 			string state = Player.After(output, "state");
 			Assert.Contains("part 1301 Stock \"A2 Fixed Rifle Stock\" parent 101", state);
 			Assert.DoesNotContain("ReceiverExtension", state);
 			Assert.DoesNotContain("SlidingStock", state);
 			// a stock whose catalogue finish is a camo attaches with it
 			Assert.Contains("part 1302 Stock \"Polymer Works Fixed Precision Stock\" parent 101 at Stock finish AR15_STK_Precision_Mesh SWAP_Camo Camo_Woodland", Player.After(output, "state", 2));
+			// the other button of the pair selected again unchanged leaves the tally at the gun's total
+			Assert.Contains("\"$1978.99\"", Player.After(output, "screen"));
 		}
 	}
 
@@ -54,13 +57,16 @@ public class ExplodeTests
 			string output = Player.Run(Paths.NewFolder(), MenuTests.ToR700HeroGun + Explode
 				+ "tap Button_StockGroup_Mesh\nframes 30\ntap Button_ReceiverExtension_Mesh\nframes 40\npress IMG_R700_RE_MilSpec\nframes 20\npress SELECT\nframes 20\nstate\n"
 				+ "tap Button_SlidingStock_Mesh\nframes 40\npress IMG_R700_SS_Carbine\nframes 20\npress SELECT\nframes 20\ntap Button_SlidingStock_Mesh\nframes 40\npress IMG_R700_SS_Adjustable\nframes 20\npress SELECT\nframes 20\nstate\n"
-				+ "tap Button_StockAdapter_Mesh\nframes 40\npress IMG_R700_ADP_Folding\nframes 20\npress SELECT\nframes 30\ntap Button_AdapterStock_Mesh\nframes 40\npress IMG_R700_STK_Hunter\nframes 20\npress SELECT\nframes 30\nstate\n");
+				+ "tap Button_StockAdapter_Mesh\nframes 40\npress IMG_R700_ADP_Folding\nframes 20\npress SELECT\nframes 30\ntap Button_AdapterStock_Mesh\nframes 40\npress IMG_R700_STK_Hunter\nframes 20\npress SELECT\nframes 30\nstate\n"
+				+ "tap Button_StockAdapter_Mesh\nframes 40\npress SELECT\nframes 30\nscreen\n");
 			string state = Player.After(output, "state");
 			Assert.Contains("part 5601 ReceiverExtension", state);
 			Assert.DoesNotContain("part 5501 Stock", state);
 			Assert.Contains("part 5702 SlidingStock \"Polymer Works Adjustable Stock\" parent 5601", Player.After(output, "state", 2));
 			Assert.DoesNotContain("part 5701", Player.After(output, "state", 2));
 			Assert.Contains("part 5502 Stock \"Polymer Works Hunter Stock\" parent 5801", Player.After(output, "state", 3));
+			// the adapter selected again unchanged leaves the tally at the gun's total
+			Assert.Contains("\"$3407.99\"", Player.After(output, "screen"));
 		}
 	}
 
@@ -105,7 +111,8 @@ public class ExplodeTests
 	{
 		using (new Server())
 		{
-			string output = Player.Run(Paths.NewFolder(), ToExplode + "tap Button_Upper_Mesh\nframes 30\ntap Button_MuzzleDevice_Mesh\nframes 40\npress REMOVE\nframes 10\npress SELECT\nframes 10\nstate\n");
+			string output = Player.Run(Paths.NewFolder(), ToExplode + "tap Button_Upper_Mesh\nframes 30\ntap Button_MuzzleDevice_Mesh\nframes 40\npress REMOVE\nframes 10\nscreen\npress SELECT\nframes 10\nstate\n");
+			Assert.Contains("\"$1849.99\"", Player.After(output, "screen"));
 			Assert.DoesNotContain("MuzzleDevice", Player.After(output, "state"));
 			Assert.Contains("part 301 Barrel", Player.After(output, "state"));
 		}
