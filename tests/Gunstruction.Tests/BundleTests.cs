@@ -40,9 +40,10 @@ public class BundleTests
 			Assert.Contains("part 202 UpperReceiver", attached);
 			Assert.DoesNotContain("part 201 ", attached);
 
-			// the R700 stock group's kits: the buffer tube kit takes the fixed stock off; another kit cancelled gives the gun back
+			// the R700 stock group's kits: the buffer tube kit takes the fixed stock off; the stock list or another kit cancelled gives the gun back
 			output = Player.Run(Paths.NewFolder(), MenuTests.ToR700HeroGun + ExplodeTests.Explode + "tap Button_StockGroup_Mesh\nframes 30\ntap Button_Bundle_ReceiverExtension_Mesh\nframes 40\nscreen\n"
 				+ "press IMG_R700_Bundle_ARStock\nframes 20\npress INFO\nframes 10\nscreen\npress BACK\nframes 10\npress SELECT\nframes 20\nstate\n"
+				+ "tap Button_Stock_Mesh\nframes 40\npress BACK\nframes 20\nstate\n"
 				+ "tap Button_Bundle_ReceiverExtension_Mesh\nframes 40\npress IMG_R700_Bundle_AdapterARStock\nframes 20\npress BACK\nframes 2\npress NO\nframes 20\nstate\nscreen\n");
 			Assert.Contains("[IMG_R700_Bundle_AdapterARStock]", Player.After(output, "screen"));
 			Assert.Contains("\"Ridgeline Carbine Stock\"", Player.After(output, "screen", 2));
@@ -51,6 +52,9 @@ public class BundleTests
 			Assert.Contains("part 5701 SlidingStock \"Ridgeline Carbine Stock\" parent 5601", attached);
 			Assert.DoesNotContain("part 5501", attached);
 			cancelled = Player.After(output, "state", 2);
+			Assert.Contains("msrp 3109.98 bundles 2", cancelled);
+			Assert.Contains("part 5701 SlidingStock \"Ridgeline Carbine Stock\" parent 5601", cancelled);
+			cancelled = Player.After(output, "state", 3);
 			Assert.Contains("part 5701 SlidingStock \"Ridgeline Carbine Stock\" parent 5601", cancelled);
 			Assert.DoesNotContain("part 5602", cancelled);
 			Assert.Contains("\"$3109.98\"", Player.After(output, "screen", 3));

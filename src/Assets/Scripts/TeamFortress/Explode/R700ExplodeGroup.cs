@@ -107,7 +107,7 @@ public class R700ExplodeGroup : MonoBehaviour
 				prevAdapterStockId != adapterStockButton.currentPart ||
 				(prevAdapterRecieverId == -1 && adapterRecieverButton.currentPart != -1) ||
 				prevAdapterRecieverId != adapterRecieverButton.currentPart ||
-				(prevSlidingStock == -1 && curSlidingStock != -1) || prevSlidingStock != curSlidingStock ||
+				(prevSlidingStock == -1 && curSlidingStock != -1) || (curSlidingStock != -1 && prevSlidingStock != curSlidingStock) ||
 				(prevAdapterId == -1 && adapterButton.currentPart != -1) || prevAdapterId != adapterButton.currentPart)
 			{
 				destroyOriginalCopy = true;
