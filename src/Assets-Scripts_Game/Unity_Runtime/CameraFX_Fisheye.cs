@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 using Newtonsoft.Json;
 
@@ -136,8 +137,8 @@ public class CameraFX_Fisheye : CameraFX
 		string _string = "";
 		
 		_string += ((cameraFX_Component.enabled)?"true":"false") + ",";
-		_string += intensityXSlider.sliderValue.ToString() + ",";
-		_string += intensityYSlider.sliderValue.ToString() + ",";
+		_string += intensityXSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_string += intensityYSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 		
 		return _string;
 	}
@@ -150,8 +151,8 @@ public class CameraFX_Fisheye : CameraFX
 		bool tempBool = false;
 		bool result =  bool.TryParse(values[0],out tempBool);
 		
-		result &=  float.TryParse(values[1], out intensityXSlider.sliderValue);
-		result &=  float.TryParse(values[2], out intensityYSlider.sliderValue);
+		result &=  float.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out intensityXSlider.sliderValue);
+		result &=  float.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out intensityYSlider.sliderValue);
 		
 		if(result)
 		{
