@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 using Newtonsoft.Json;
 
@@ -151,10 +152,10 @@ public class CameraFX_VignetteAndChromaticAberration : CameraFX
 		string _string = "";
 		
 		_string += ((cameraFX_Component.enabled)?"true":"false") + ",";
-		_string += intensitySlider.sliderValue.ToString() + ",";
-		_string += chromaticAberrationSlider.sliderValue.ToString() + ",";
-		_string += blurSlider.sliderValue.ToString() + ",";
-		_string += blurSpreadSlider.sliderValue.ToString() + ",";
+		_string += intensitySlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_string += chromaticAberrationSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_string += blurSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_string += blurSpreadSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 		
 		return _string;
 	}
@@ -167,10 +168,10 @@ public class CameraFX_VignetteAndChromaticAberration : CameraFX
 		bool tempBool = false;
 		bool result =  bool.TryParse(values[0],out tempBool);
 		
-		result &=  float.TryParse(values[1], out intensitySlider.sliderValue);
-		result &=  float.TryParse(values[2], out chromaticAberrationSlider.sliderValue);
-		result &=  float.TryParse(values[3], out blurSlider.sliderValue);
-		result &=  float.TryParse(values[4], out blurSpreadSlider.sliderValue);
+		result &=  float.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out intensitySlider.sliderValue);
+		result &=  float.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out chromaticAberrationSlider.sliderValue);
+		result &=  float.TryParse(values[3], NumberStyles.Float, CultureInfo.InvariantCulture, out blurSlider.sliderValue);
+		result &=  float.TryParse(values[4], NumberStyles.Float, CultureInfo.InvariantCulture, out blurSpreadSlider.sliderValue);
 		
 		if(result)
 		{
