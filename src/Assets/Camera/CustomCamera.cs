@@ -177,7 +177,8 @@ public class CustomCamera : MonoBehaviour
     public void TransitionToTarget(string _animation, TransitionEndedDelegate _delegate, bool _hasOrbitTarget)
     {
         transitionEndedCallback = _delegate;
-        nextMode = currentMode;
+        if (currentMode != CustomCameraMode.Transitioning)
+            nextMode = currentMode;
         StartTransition(_animation, _hasOrbitTarget);
     }
 
