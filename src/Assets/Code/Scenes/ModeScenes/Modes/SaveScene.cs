@@ -306,13 +306,15 @@ public class SaveScene : UIScene {
 			return false;
 		
 		// Update the UI
-		SavedGunUIElements savedGunUI = savedGunUIElements[saveSlot];
-		savedGunUI.saveName = saveName;
-		
-		UITextField textField = savedGunUI.textField;
-		if (textField != null) {
-			textField.nonFocusedText = saveName;
-			textField.SetDynamicText(saveName);
+		SavedGunUIElements savedGunUI;
+		if (savedGunUIElements.TryGetValue(saveSlot, out savedGunUI) && (savedGunUI != null)) {
+			savedGunUI.saveName = saveName;
+			
+			UITextField textField = savedGunUI.textField;
+			if (textField != null) {
+				textField.nonFocusedText = saveName;
+				textField.SetDynamicText(saveName);
+			}
 		}
 		
 		PlayerPrefs.SetString(SceneManager.GunType + "_Slot_" + saveSlot, _guid);
