@@ -190,17 +190,7 @@ public class FilterScene : UIScene
 			dropDownTemplate = null;
 		}
 		
-		foreach (DropdownInformation dd in dropDownInfos)
-		{
-			if(dd.dropDown_R != null)
-			    dd.dropDown_R.Unload();
-			
-			if(dd.dropDown_L != null)
-			    dd.dropDown_L.Unload();
-		}
-		
-		dropDownInfos.Clear();
-		dropDowns.Clear ();
+		ClearDropDowns ();
 	}
 	
 	public override void Load ()
@@ -442,10 +432,26 @@ public class FilterScene : UIScene
 		}
 	}
 	
+	private void ClearDropDowns()
+	{
+		foreach (DropdownInformation dd in dropDownInfos)
+		{
+			if(dd.dropDown_R != null)
+			    dd.dropDown_R.Unload();
+			
+			if(dd.dropDown_L != null)
+			    dd.dropDown_L.Unload();
+		}
+		
+		dropDownInfos.Clear();
+		dropDowns.Clear ();
+	}
+	
 	//Create function for rebuilding scene from bundle information - uses Metadata
 	public void CreateFromBundles(List<BundleInformation> bundles, List<BundleFilter> currentFilters)
 	{
 		ClearTemporaryElements ();
+		ClearDropDowns ();
 		
 		//for metadata of each bundle element
 	    foreach(BundleInformation _info in bundles)
@@ -533,6 +539,7 @@ public class FilterScene : UIScene
 	public void CreateFromParts(List<PartInformation> parts, List<PartFilter> currentFilters)
 	{
 		ClearTemporaryElements ();
+		ClearDropDowns ();
 		
 		UIDropDown dropDownScene = (UIDropDown)UIManager.LoadScene("Filter_DropDown");
 		dropDownScene.AllowSelectPassThru = true;
