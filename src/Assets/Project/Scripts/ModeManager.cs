@@ -177,8 +177,11 @@ public class ModeManager : MonoBehaviour
 		{
 			ModeType previousModeType = currentMode.type;
 			currentMode.Exit();
-			currentMode = previousModeStack.Pop();
-			currentMode.Resume(previousModeType);
+			if (previousModeStack.Count > 0)
+			{
+				currentMode = previousModeStack.Pop();
+				currentMode.Resume(previousModeType);
+			}
 		}
 	}
 	
