@@ -15,9 +15,10 @@ public class BackpackTests
 	// names slot 1 (the first empty slot's field) and saves the gun there
 	const string SaveMyCarbine = "press - EMPTY -\ntype My Carbine\nkey Return\nframes 10\n";
 
-	// the cart rows at the default 1024x768 screen: the barrel's OWNED, the flashlight's REMOVE and the bundle's PAID
+	// the cart rows at the default 1024x768 screen: the barrel's OWNED, the flashlight's and the handguard's REMOVE and the bundle's PAID
 	const string OwnBarrel = "click 512 249\n";
 	const string RemoveFlashlight = "click 604 629\n";
+	const string RemoveHandguard = "click 604 318\n";
 	const string PayForBundle = "click 839 146\ntype 1500\nkey Return\n";
 
 	// pastes a shared link into the platform menu's link field
@@ -145,6 +146,13 @@ public class BackpackTests
 			string owned = Player.After(output, "screen", 2);
 			Assert.DoesNotContain("TOTAL MSRP", owned);
 			Assert.Contains("Button       51   131   410    31 \"16in 5.56 NATO Mid-Length Barrel\"", owned);
+
+			// the tab waits for the prompt on the handguard's attachments: NO keeps them, YES takes them off
+			string removal = Player.Run(Paths.NewFolder(), MenuTests.ToHeroGun + "press BACKPACK\nframes 5\n" + RemoveHandguard + "press OWNED PARTS\npress YES\nframes 2\npress NO\nframes 5\nstate\n"
+				+ "press CURRENT GUN\nframes 2\n" + RemoveHandguard + "press OWNED PARTS\npress YES\nframes 2\npress YES\nframes 5\nstate\n");
+			Assert.DoesNotContain("Exception", removal);
+			Assert.Contains("part 1501 FlashLight", Player.After(removal, "state"));
+			Assert.DoesNotContain("part 1501", Player.After(removal, "state", 2));
 		}
 	}
 }

@@ -47,6 +47,9 @@ public class BackpackMode : Mode
 	private string callbackScreenshotLocation = null;
 	//checks whether you wanto exit or switch screens
 	private bool applyChangesForExit;
+	//set while the attachment removal prompt is open, and when screen change or exit waits on it
+	private bool removeConfirmPending;
+	private bool navigationPending;
 	private const string applyChangesMessage = "Apply Changes?";
 
 	private const string downloadingPartFailedMessage = "FAILED TO DOWNLOAD\nREQUIRED INFORMATION.";
@@ -460,6 +463,12 @@ public class BackpackMode : Mode
                     		CalculateCurrentGunTotals();
 							break;
 					}
+					removeConfirmPending = false;
+					if (navigationPending)
+					{
+						navigationPending = false;
+						ContinueAfterApplyChanges();
+					}
 					 break;	
 					 
 					//the save menu scene has been instantiated from within this mode.
@@ -474,6 +483,11 @@ public class BackpackMode : Mode
 					{
 						case "Yes":
 							ApplyChanges();
+							if (removeConfirmPending)
+							{
+								navigationPending = true;
+								return true;
+							}
 						break;
 						case "No":
 							//Reset Flag
@@ -483,24 +497,7 @@ public class BackpackMode : Mode
 						return true;
 					}
 					
-					if(applyChangesForExit)
-					{
-					   //exit!
-						if(nextDisplayOption == BackpackDisplayOption.None)
-						{
-							ModeManager.ExitCurrentMode(true);
-						}
-						else{
-							//load new scene
-							ChangeDisplayOption(nextDisplayOption);
-						}
-					}
-					else{
-					//switch screens
-						var oldScene = nextDisplayOption != BackpackDisplayOption.None ? nextDisplayOption : currentDisplayOption;
-						ChangeDisplayOption(BackpackDisplayOption.None);
-						ChangeDisplayOption(oldScene);	
-					}
+					ContinueAfterApplyChanges();
 					break;
 				}
 				return true;
@@ -585,6 +582,28 @@ public class BackpackMode : Mode
 
 
 
+    private void ContinueAfterApplyChanges()
+    {
+		if(applyChangesForExit)
+		{
+		   //exit!
+			if(nextDisplayOption == BackpackDisplayOption.None)
+			{
+				ModeManager.ExitCurrentMode(true);
+			}
+			else{
+				//load new scene
+				ChangeDisplayOption(nextDisplayOption);
+			}
+		}
+		else{
+		//switch screens
+			var oldScene = nextDisplayOption != BackpackDisplayOption.None ? nextDisplayOption : currentDisplayOption;
+			ChangeDisplayOption(BackpackDisplayOption.None);
+			ChangeDisplayOption(oldScene);	
+		}
+    }
+
     private void ApplyChanges()
     {
         switch (currentDisplayOption)
@@ -657,6 +676,7 @@ public class BackpackMode : Mode
         
         if (shouldConfirm)
         {
+            removeConfirmPending = true;
             UIManager.DisplayConfirmationScene(applyConfirmChangesMessage);
         }else{
             ApplyRemovePartRequests(_scene);
