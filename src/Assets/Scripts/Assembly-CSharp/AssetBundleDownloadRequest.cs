@@ -117,7 +117,7 @@ public class AssetBundleDownloadRequest
 			if (returnBundle)
 				callbackAB(assetBundle,bundleName,bundle);
 			else
-				callbackAB(assetBundle.mainAsset,bundleName,bundle);
+				callbackAB(request.asset,bundleName,bundle);
 		}
 		
 		assetBundle.Unload(false);
@@ -132,6 +132,8 @@ public class AssetBundleDownloadRequest
 		// Send a null asset downloaded callback if the asset failed to download.
 		if (callback != null)
 			callback(null,bundleName);
+		if (callbackAB != null)
+			callbackAB(null,bundleName,bundle);
 		
 		WebUtils.RemoveDownloadingAssetBundle(bundleName);
 	}
