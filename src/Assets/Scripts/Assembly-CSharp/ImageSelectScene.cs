@@ -321,10 +321,10 @@ public class ImageSelectScene : UIScrollViewScene {
             return;
         }
         Clear();
+        selectionMapping.Clear();
         if (selectionDatum.Count <= 0) {
             return;
         }
-        selectionMapping.Clear();
         float xOffset = selectionButton.boundingBox.width;
         int count = 0;
         int firstIndex = (selectionDatum[0].featuredPlus && !selectionDatum[0].conflicts) ? 1 : 0;
@@ -412,7 +412,7 @@ public class ImageSelectScene : UIScrollViewScene {
         if (_selectionData == null) {
             return;
         }
-        if (informationalIcons[_icon] == null) {
+        if (!informationalIcons.ContainsKey(_icon) || informationalIcons[_icon] == null) {
             return;
         }
         if (_selectionData.informationalIcons != null && _selectionData.informationalIcons.ContainsKey(_icon)) {
