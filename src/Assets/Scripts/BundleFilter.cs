@@ -73,8 +73,9 @@ public class BundleFilter {
 						metaVal = _bundle.GetMetadataValue("BarrelLength");
 					}
 					if (!string.IsNullOrEmpty(metaVal)) {
-						float testVal = float.Parse(metaVal);
-						if (testVal >= val) {
+						string numVal = Regex.Match(metaVal, @"([-+]?[0-9]*\.)?[0-9]+").Value;
+						float testVal = 0;
+						if (float.TryParse(numVal, out testVal) && testVal >= val) {
 							return false;
 						}
 					}
@@ -89,8 +90,9 @@ public class BundleFilter {
 						metaVal = _bundle.GetMetadataValue("BarrelLength");
 					}
 					if (!string.IsNullOrEmpty(metaVal)) {
-						float testVal = float.Parse(metaVal);
-						if (testVal <= val) {
+						string numVal = Regex.Match(metaVal, @"([-+]?[0-9]*\.)?[0-9]+").Value;
+						float testVal = 0;
+						if (float.TryParse(numVal, out testVal) && testVal <= val) {
 							return false;
 						}
 					}
