@@ -384,7 +384,7 @@ public class BundleInformation
 		id = int.Parse(_node.Attributes["id"].Value);
 
 		int parseLockerId = -1;
-		if (!int.TryParse(_node.Attributes["lockerItemID"].Value, out parseLockerId))
+		if (_node.Attributes["lockerItemID"] == null || !int.TryParse(_node.Attributes["lockerItemID"].Value, out parseLockerId))
 		{
 			Debug.Log("[BundleInformation] - Failed to parse lockerItemID from " + filename);
 		
@@ -707,6 +707,7 @@ public class BundleInformation
 					if (dealers.ContainsKey(dealer))
 					{
 						Debug.LogError("[BundleInformation] Bundle " + displayName + " has the same dealer " + dealer.name + " more than once");
+						continue;
 					}
 					dealers.Add(dealer, node.Attributes["url"].Value);
 				}
@@ -867,7 +868,7 @@ public class BundleInformationComparer : IComparer<BundleInformation>
 				{
 					compare = -1;
 				}
-				else
+				else if (metadata2 != null)
 				{
 					compare = 1;
 				}
