@@ -115,6 +115,7 @@ public class EitherOrExplodeGroup : MonoBehaviour
 				// so we can safely ditch the scratch model itself and restore the original gun model.
 				Destroy(GunModel.currentGun.gameObject);
 				GunModel.currentGun = originalGun;
+				GunModel.currentGun.Show(true);
 				GunModel.currentGun.CalculateTotalMSRP();
 			}
 
@@ -257,7 +258,7 @@ public class EitherOrExplodeGroup : MonoBehaviour
 			// Parent the very first part under the correct explode node for the scratch bundle node
 			foreach (GameObject obj in _explodeNodes)
 			{
-				if (obj.name.Equals(scratchParts[0].partInfo.category.name))
+				if (scratchParts[0] != null && obj.name.Equals(scratchParts[0].partInfo.category.name))
 				{
 					SceneUtils.ParentAndResetTransform(scratchParts[0].transform, obj.transform);
 				}
@@ -326,6 +327,9 @@ public class EitherOrExplodeGroup : MonoBehaviour
 				GunModelPart scratchRoot = gun.GetCategoryPart(rootCategory);
 				scratchParts[0].SetParentPart(scratchRoot);
 			}
+
+			// The scratch parts now belong to the current gun
+			scratchParts = null;
 		}
 		else
 		{
