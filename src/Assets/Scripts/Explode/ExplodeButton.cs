@@ -201,7 +201,7 @@ public class ExplodeButton : MonoBehaviour
 				// screen is revealed, we have already selected the part when entering the explode screen. So the button cannot signal
 				// to enter part select screen or bundle select screen, by the time it is pressed, that would be redundant. And thus the
 				// part select screen and bundle select screen are to be entered directly instead.
-				if (eventName.Equals("EnterPartSelect"))
+				if (eventName.Equals("EnterPartSelect") && GunModel.currentGun != null)
 				{
 					GunModelPart earlyParentPart = GunModel.currentGun.GetCategoryPart(targetParentCategory);
 					PartSelectMode partSelect = (PartSelectMode)ModeManager.CreateMode(ModeType.PartSelect);
