@@ -66,7 +66,7 @@ public class ExplodeGroup : MonoBehaviour
 			foreach (ExplodeButton button in buttons)
 			{
 				// See if the button should show based after we check extra properties for the button
-				if (button.ExtraButtonProperties.requiredSubCategories.Count > 0)
+				if (GunModel.currentGun != null && button.ExtraButtonProperties.requiredSubCategories.Count > 0)
 				{
 					bool bAllowUseButton = false; // Initially false (since it requires sub categories)
 
@@ -90,7 +90,7 @@ public class ExplodeGroup : MonoBehaviour
 
 				// The button is optional (has optional part category and parent category) and is marked to be hidden in the current
 				// caliber that we are entering, so make the button invisible
-				if (button.optionalPartCategory != null && button.optionalPartCategory.Length > 0
+				if (GunModel.currentGun != null && button.optionalPartCategory != null && button.optionalPartCategory.Length > 0
 					&& button.parentCategoryOfOptionalPart != null && button.parentCategoryOfOptionalPart.Length > 0)
 				{
 					// Determine the parent part of the category we are trying to attach an optional part to
@@ -213,6 +213,7 @@ public class ExplodeGroup : MonoBehaviour
 	{
 		if (GunModel.currentGun == null)
 		{
+			gameObject.SetActiveRecursively(false);
 			return; // This could happen when the gun has not been built yet
 		}
 
