@@ -349,7 +349,7 @@ public class ScopeGroup : MonoBehaviour
 
         foreach (AttachRange r in mountPart.mount.attachRanges)
         {
-            if (mountPart.boundRangeNames.Contains(r.name))
+            if (mountPart.mount.attachRanges.IndexOf(r) < mountPart.boundRangeNames.Count)
             {
                 continue;
             }
@@ -611,6 +611,11 @@ public class ScopeGroup : MonoBehaviour
 
         foreach(GunModelPart part in partsToAdd)
         {
+            if (scope.partInfo.GetMetadataValue("TubeSize") != part.partInfo.GetMetadataValue("TubeSize"))
+            {
+                continue;
+            }
+
             GunModel.currentGun.RemovePart(part);
             AddScopeMount(part);
         }
@@ -765,6 +770,11 @@ public class ScopeGroup : MonoBehaviour
             bool shouldBind = false;
             for (int i = 0; i < 3; ++i)
             {
+                if (mountTransform == null)
+                {
+                    break;
+                }
+
                 if (isNewMountPositionValid(mInfo, mountTransform.transform.position))
                 {
                     mInfo.mount.transform.position = mountTransform.transform.position;
