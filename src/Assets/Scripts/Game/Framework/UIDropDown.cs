@@ -209,6 +209,7 @@ public class UIDropDown : UIScene
 	public override void ClearTemporaryElements ()
 	{
 		base.ClearTemporaryElements ();
+		currentButton = null;
 		currentYPos = 0.0f;
 		Expanded = false;	
 	}
