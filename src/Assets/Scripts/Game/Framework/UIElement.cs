@@ -335,7 +335,7 @@ public class UIElement : ScriptableObject
 		
 		if (_node.Attributes["screenAlignmentOffset"]!=null)
 		{
-			screenAlignmentOffset = float.Parse (_node.Attributes["screenAlignmentOffset"].Value);
+			screenAlignmentOffset = float.Parse (_node.Attributes["screenAlignmentOffset"].Value, System.Globalization.CultureInfo.InvariantCulture);
 		}
 		else
 		{
