@@ -280,7 +280,7 @@ public class GunModelPart : MonoBehaviour
                 ApplyAnimation(_originalGunModelPart.currentAnimation);
             }
 
-            if (_originalGunModelPart.partInfo.camoSwatch != null && _originalGunModelPart.partInfo.camoSwatch.texture != null && camoSwatch.id == -1)
+            if (_originalGunModelPart.partInfo.camoSwatch != null && _originalGunModelPart.partInfo.camoSwatch.texture != null && (camoSwatch == null || camoSwatch.id == -1))
             {
                 camoSwatch = _originalGunModelPart.partInfo.camoSwatch;
                 camoScale = _originalGunModelPart.camoScale;
