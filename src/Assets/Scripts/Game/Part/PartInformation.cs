@@ -362,7 +362,9 @@ public class PartInformation
 		}
 		
 		id = int.Parse( _node.Attributes["id"].Value );
-		gearLockerID = int.Parse( _node.Attributes["lockerItemID"].Value );
+		if( _node.Attributes["lockerItemID"] != null ) {
+			gearLockerID = int.Parse( _node.Attributes["lockerItemID"].Value );
+		}
 		
 		// Ignore any part that has already been created
 		if( availableGunParts.ContainsKey(id) ) {
@@ -709,6 +711,7 @@ public class PartInformation
 					}
 					if( dealers.ContainsKey(dealer) ) {
 						Debug.LogError("[PartInformation] Part: " + displayName + " has the same dealer: " + dealer.name + " more than once");
+						continue;
 					}
 					dealers.Add(dealer, xmlNode.Attributes["url"].Value.Trim());
 				}
@@ -837,9 +840,11 @@ public class PartInformationComparer : IComparer<PartInformation> {
 		}
 		
 		if( sortConflicts ) {
-			if( GunModel.currentGun.PartCausesConflict( _partInfo1 ) ) {
+			bool part1Conflicts = GunModel.currentGun.PartCausesConflict( _partInfo1 );
+			bool part2Conflicts = GunModel.currentGun.PartCausesConflict( _partInfo2 );
+			if( part1Conflicts && !part2Conflicts ) {
 				return 1;
-			} else if( GunModel.currentGun.PartCausesConflict( _partInfo2 ) ){
+			} else if( part2Conflicts && !part1Conflicts ){
 				return -1;
 			}
 		}
@@ -870,7 +875,7 @@ public class PartInformationComparer : IComparer<PartInformation> {
 			if( part1 == null || part2 == null ) {
 				if( part1 != null ) {
 					comparisonVal = -1;
-				} else {
+				} else if( part2 != null ) {
 					comparisonVal = 1;
 				}
 			} else {
@@ -894,9 +899,11 @@ public class PartInformationComparer : IComparer<PartInformation> {
 					string[] part1Parts = part1.Split(new char[]{':'});
 					string[] part2Parts = part2.Split(new char[]{':'});
 					if( part1Parts.Length == 2 && part2Parts.Length == 2 ) {
-						int part1Value = int.Parse(part1Parts[1]);
-						int part2Value = int.Parse(part2Parts[1]);
-						comparisonVal = part1Value.CompareTo(part2Value);
+						float part1Value = 0f;
+						float part2Value = 0f;
+						if( float.TryParse(part1Parts[1], out part1Value) && float.TryParse(part2Parts[1], out part2Value) ) {
+							comparisonVal = part1Value.CompareTo(part2Value);
+						}
 					}
 					break;
 				case "Mag":
@@ -910,8 +917,8 @@ public class PartInformationComparer : IComparer<PartInformation> {
 					if(magValues2.Length == 2) {
 						part2MagString = magValues2[1];
 					}
-					string part1MagStringVal = part1MagString.Substring(0, part1MagString.Length-1);
-					string part2MagStringVal = part2MagString.Substring(0, part2MagString.Length-1);
+					string part1MagStringVal = part1MagString.Length > 0 ? part1MagString.Substring(0, part1MagString.Length-1) : part1MagString;
+					string part2MagStringVal = part2MagString.Length > 0 ? part2MagString.Substring(0, part2MagString.Length-1) : part2MagString;
 					float part1MagFloatVal = 0f;
 					float part2MagFloatVal =  0f;
 					if(float.TryParse(part1MagStringVal, out part1MagFloatVal) && float.TryParse(part2MagStringVal, out part2MagFloatVal))
