@@ -840,7 +840,7 @@ public class GunModel : MonoBehaviour {
 				continue;
 			}
 			if (modelPart.partInfo.category == _category) {
-				if (_mountPoint == null || (modelPart.transform.parent != null && modelPart.transform.name.Equals(_mountPoint))) {
+				if (_mountPoint == null || (modelPart.transform.parent != null && modelPart.transform.parent.name.Equals(_mountPoint))) {
 					return modelPart;
 				}
 			}
@@ -1717,7 +1717,9 @@ public class GunModel : MonoBehaviour {
 				}
 				ScopeGroup scopeGroup = null;
 				foreach(ScopeGroup group in this.groups) {
+					if (!group.name.Equals(bundlePart.mountGroupName)) continue;
 					scopeGroup = group;
+					break;
 				}
 				if (scopeGroup == null) {
 					Debug.LogWarning("[GunModel] Failed to find expected mount group (" + bundlePart.mountGroupName + ")");
