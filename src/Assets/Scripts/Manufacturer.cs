@@ -29,7 +29,8 @@ public class Manufacturer {
 	
 	public bool valid {
 		get {
-			return validPlatforms[SceneManager.GunType];
+			bool isValid;
+			return validPlatforms.TryGetValue(SceneManager.GunType, out isValid) && isValid;
 		}
 	}
 	
