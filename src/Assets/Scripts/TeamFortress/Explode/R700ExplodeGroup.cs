@@ -595,7 +595,7 @@ public class R700ExplodeGroup : MonoBehaviour
 				srcGun.RemovePart(part);
 			}
 		
-			part = GetCurrentPart(adapterStockButton); 
+			part = GetCurrentPart(stockButton); 
 			if(part != null)
 			{
 				part.ShowPart(false);
