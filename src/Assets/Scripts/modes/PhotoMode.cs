@@ -171,6 +171,7 @@ public class PhotoMode : Mode
 			UnityEngine.Debug.Log( "[PhotoMode] Current gun is null - exitting mode" );
 			// the gun isn't spawned, so just exit
 			ModeManager.ExitCurrentMode( false );
+			return;
 		}
 		
 		SetInitialCamera();
@@ -598,6 +599,7 @@ public class PhotoMode : Mode
 		camFXDropDown.hidden = true;
 		camFXDropDown.SelectingForcesToggleOn = true;
 		
+		camFX.Clear();
 		camFX.Add( new CameraFX_VignetteAndChromaticAberration() );
 		camFX.Add( new CameraFX_ColorCorrection() );
 		camFX.Add( new CameraFX_ContrastEnhance() );
