@@ -265,6 +265,11 @@ public class NewPartsMode : Mode
             downloadedNewPartList.Add(info);
         }
 
+        if (downloadedNewPartList.Count == 0) {
+            downloadingState = DownloadingState.Failed;
+            yield break;
+        }
+
         yield return ModeManager.Coroutine(DownloadImages());
         imageSelectionScene.AddNewParts(SELECT_PART_EVENT, ref downloadedNewPartList, false, false);
 
