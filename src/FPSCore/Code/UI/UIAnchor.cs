@@ -60,8 +60,8 @@ public class UIAnchor : ScriptableObject {
 		}
 		
 		name	= _node.Attributes["name"].Value;
-		x 		= float.Parse(_node.Attributes["x"].Value);
-		y 		= float.Parse(_node.Attributes["y"].Value);
+		x 		= float.Parse(_node.Attributes["x"].Value, System.Globalization.CultureInfo.InvariantCulture);
+		y 		= float.Parse(_node.Attributes["y"].Value, System.Globalization.CultureInfo.InvariantCulture);
 		
 		// Calculate the anchors position on the screen
 		position = Vector2.zero;
