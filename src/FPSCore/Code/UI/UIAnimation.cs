@@ -70,7 +70,7 @@ public class UIAnimation : UIElement {
 			}
 		}
 		
-		currentTexture = 0;
+		currentTexture = textures.Count > 0 ? 0 : -1;
 		
 		return true;
 	}
