@@ -122,7 +122,7 @@ public class UIScrollBar : UIElement
 			finalPosition = new Rect(anchorPosition, displayBoundingBox.y, displayBoundingBox.width, displayBoundingBox.height);
 		}
 
-		scrollValue = InputManager.TouchDeviceScroll(new Vector2(scrollValue, 0)).x;
+		SetScrollValue(InputManager.TouchDeviceScroll(UpdateScrollVector(Vector2.zero)));
 		
 		float newScrollValue = scrollValue;
 		
