@@ -115,11 +115,11 @@ public class UIScrollViewScene : UIScene
 		
 		if(screenAlignment == UIElement.ScreenAlignment.Left)
 		{
-			boundingBoxX = -boundingBoxX + Screen.height * screenAlignmentOffset;
+			boundingBoxX = Screen.height * screenAlignmentOffset;
 		}
 		else if (screenAlignment == UIElement.ScreenAlignment.Right)
 		{
-			boundingBoxX = Screen.width - boundingBoxX - displayBoundingBox.width + Screen.height * screenAlignmentOffset;
+			boundingBoxX = Screen.width - displayBoundingBox.width + Screen.height * screenAlignmentOffset;
 		}
 
 		Rect myRect = new Rect(boundingBoxX, boundingBoxY, boundingBoxWidth, boundingBoxHeight);
