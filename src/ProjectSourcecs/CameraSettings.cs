@@ -21,7 +21,7 @@ public class CameraSettings {
         temp.name = _node.Attributes["name"].Value;
 
         if (_node.Attributes["fov"] != null) {
-            temp.fieldOfView = float.Parse(_node.Attributes["fov"].Value);
+            temp.fieldOfView = float.Parse(_node.Attributes["fov"].Value, System.Globalization.CultureInfo.InvariantCulture);
         } else {
             Debug.LogWarning("[CameraSettings] Could not find fov for camera setting " + temp.name);
         }
