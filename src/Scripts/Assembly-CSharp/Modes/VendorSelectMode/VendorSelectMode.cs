@@ -391,6 +391,7 @@ public class VendorSelectMode : Mode
 		if (!String.IsNullOrEmpty(request.error))
 		{
 			Debug.LogError("[VendorSelectMode] Failed to load manufacturer caliber information from the web " + request.error);
+			LoadUI();
 			downloadingState = DownloadingState.Failed;
 			yield break;
 		}
@@ -1049,6 +1050,11 @@ public class VendorSelectMode : Mode
 					{
 						UIManager.DisplayMessageScene(downloadingFullGunFailedMessage + gunName , "CloseMessageBox");
 					}
+				}
+				else if (GunModel.currentGun == null)
+				{
+					UIManager.DisplayDownloadingScene( false );
+					downloadingState = DownloadingState.Idle;
 				}
 				else
 				{
