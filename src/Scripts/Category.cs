@@ -211,7 +211,7 @@ public class Category
 					{
 						if(tempNode.Attributes["xyz"] != null)
 						{
-							result.scale = float.Parse(tempNode.Attributes["xyz"].Value);
+							result.scale = float.Parse(tempNode.Attributes["xyz"].Value, System.Globalization.CultureInfo.InvariantCulture);
 						}
 						continue;
 					}
