@@ -411,7 +411,7 @@ public class OEMManager : MonoBehaviour
     if (pos > 0)
     {
       string oem = url.Substring(pos).Replace(OEM_URL_TOKEN, string.Empty);
-      string[] arr = oem.Split(new char[]{'?'});
+      string[] arr = oem.Split(new char[]{'?', '&'});
       if (arr != null && arr.Length > 0)
       {
         oem = arr[0];
