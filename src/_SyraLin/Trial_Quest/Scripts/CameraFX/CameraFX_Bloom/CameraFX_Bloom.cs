@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 public class CameraFX_Bloom : CameraFX
 {
@@ -138,9 +139,9 @@ public class CameraFX_Bloom : CameraFX
 	public override string Get_FXValues()
 	{
 		string values = cameraFX_Component.enabled.ToString().ToLower() + ",";
-		values += intensitySlider.sliderValue.ToString() + ",";
-		values += threshholdSlider.sliderValue.ToString() + ",";
-		values += blurSpreadSlider.sliderValue.ToString() + ",";
+		values += intensitySlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		values += threshholdSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		values += blurSpreadSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 		return values;
 	}
 
@@ -150,9 +151,9 @@ public class CameraFX_Bloom : CameraFX
 
 		bool fxState = false;
 		bool successfulParse = bool.TryParse(valueSplitter[0], out fxState);
-		successfulParse &= float.TryParse(valueSplitter[1], out intensitySlider.sliderValue);
-		successfulParse &= float.TryParse(valueSplitter[2], out threshholdSlider.sliderValue);
-		successfulParse &= float.TryParse(valueSplitter[3], out blurSpreadSlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[1], NumberStyles.Float, CultureInfo.InvariantCulture, out intensitySlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[2], NumberStyles.Float, CultureInfo.InvariantCulture, out threshholdSlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[3], NumberStyles.Float, CultureInfo.InvariantCulture, out blurSpreadSlider.sliderValue);
 		if (successfulParse == true)
 		{
 			cameraFX_Component.enabled = fxState;
