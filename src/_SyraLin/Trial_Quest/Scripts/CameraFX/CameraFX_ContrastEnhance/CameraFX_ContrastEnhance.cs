@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 public class CameraFX_ContrastEnhance : CameraFX
@@ -132,8 +133,8 @@ public class CameraFX_ContrastEnhance : CameraFX
 	public override string Get_FXValues()
 	{
 		string values = cameraFX_Component.enabled.ToString().ToLower() + ",";
-		values += intensitySlider.sliderValue.ToString() + ",";
-		values += blurSpreadSlider.sliderValue.ToString() + ",";
+		values += intensitySlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		values += blurSpreadSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 		return values;
 	}
 
@@ -143,8 +144,8 @@ public class CameraFX_ContrastEnhance : CameraFX
 
 		bool fxState = false;
 		bool successfulParse = bool.TryParse(valueSplitter[0], out fxState);
-		successfulParse &= float.TryParse(valueSplitter[1], out intensitySlider.sliderValue);
-		successfulParse &= float.TryParse(valueSplitter[2], out blurSpreadSlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[1], NumberStyles.Float, CultureInfo.InvariantCulture, out intensitySlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[2], NumberStyles.Float, CultureInfo.InvariantCulture, out blurSpreadSlider.sliderValue);
 		if (successfulParse == true)
 		{
 			cameraFX_Component.enabled = fxState;
