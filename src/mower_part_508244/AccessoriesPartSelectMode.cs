@@ -96,6 +96,7 @@ public class AccessoriesPartSelectMode : Mode {
 		if(category == null) {
 			Debug.Log("[AccessoriesPartSelectMode] Failed to load specified category: " + categoryName);
 			ModeManager.ExitCurrentMode(true);
+			return;
 		}
 
 		// Ghost all gun parts so we can see our accessories
@@ -148,7 +149,9 @@ public class AccessoriesPartSelectMode : Mode {
 		ModeManager.Coroutine(DownloadPartsInformation());
 
 		//Refresh the current list of parts
-		FilterAndSortParts();
+		if(availableParts.Count > 0) {
+			FilterAndSortParts();
+		}
 
 		state = ModeState.Active;
 	}
@@ -304,7 +307,7 @@ public class AccessoriesPartSelectMode : Mode {
 		downloadingState = DownloadingState.HeroModelData;
 		bool hasHeroPart = false;
 		foreach(PartInformation heroInfo in availableParts) {
-			if(heroInfo == null || heroInfo.isHeroPart == 0) continue;
+			if(heroInfo == null || heroInfo.isHeroPart == 0 || downloadedParts.ContainsKey(heroInfo.id)) continue;
 			hasHeroPart = true;
 			string gameObjName = heroInfo.id + "_" + heroInfo.displayName + "_AccessoriesPartSelect";
 			GunModelPart heroModelPart = GunModelPart.CreateInstance(gameObjName);
