@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
@@ -107,19 +108,19 @@ public class PartConflict_SearchCriterion
 				double value1;
 				double value2;
 				Regex delimRegex = new Regex(@"([-+]?[0-9]*\.)?[0-9]+");
-				if(!double.TryParse(criterionValue, out value1))
+				if(!double.TryParse(criterionValue, NumberStyles.Float, CultureInfo.InvariantCulture, out value1))
 				{
 					string startValue = delimRegex.Match(criterionValue ?? string.Empty).Value;
-					if(!double.TryParse(startValue, out value1))
+					if(!double.TryParse(startValue, NumberStyles.Float, CultureInfo.InvariantCulture, out value1))
 					{
 						Debug.LogError("[PartConflicts] Bad Criterion: " + criterionValue);
 						return false;
 					}
 				}
-				if(!double.TryParse(metadataValue, out value2))
+				if(!double.TryParse(metadataValue, NumberStyles.Float, CultureInfo.InvariantCulture, out value2))
 				{
 					string startValue = delimRegex.Match(metadataValue).Value;
-					if(!double.TryParse(startValue, out value2))
+					if(!double.TryParse(startValue, NumberStyles.Float, CultureInfo.InvariantCulture, out value2))
 					{
 						Debug.LogError("[PartConflicts] Bad Metadata: " + metadataValue);
 						return false;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 using Newtonsoft.Json;
 
@@ -128,7 +129,7 @@ public class CameraFX_Grayscale : CameraFX
 		string _string = "";
 		
 		_string += ((cameraFX_Component.enabled)?"true":"false") + ",";
-		_string += intensitySlider.sliderValue.ToString() + ",";
+		_string += intensitySlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 		
 		return _string;
 	}
@@ -140,7 +141,7 @@ public class CameraFX_Grayscale : CameraFX
 		
 		bool tempBool = false;
 		bool result =  bool.TryParse(values[0],out tempBool);
-		result &=  float.TryParse(values[1], out intensitySlider.sliderValue);
+		result &=  float.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out intensitySlider.sliderValue);
 
 		if(result)
 		{

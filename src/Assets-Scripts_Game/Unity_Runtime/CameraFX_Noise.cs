@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 using Newtonsoft.Json;
 
@@ -148,10 +149,10 @@ public class CameraFX_Noise : CameraFX
 		string _string = "";
 		
 		_string += ((cameraFX_Component.enabled)?"true":"false") + ",";
-		_string += intensityMultiplierSlider.sliderValue.ToString() + ",";
-		_string += blackIntensitySlider.sliderValue.ToString() + ",";
+		_string += intensityMultiplierSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_string += blackIntensitySlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 
-		_string += whiteIntensitySlider.sliderValue.ToString() + ",";
+		_string += whiteIntensitySlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 
 		return _string;
 	}
@@ -164,9 +165,9 @@ public class CameraFX_Noise : CameraFX
 		bool tempBool = false;
 		bool result =  bool.TryParse(values[0],out tempBool);
 
-		result &=  float.TryParse(values[1], out intensityMultiplierSlider.sliderValue);
-		result &=  float.TryParse(values[2], out blackIntensitySlider.sliderValue);
-		result &=  float.TryParse(values[3], out whiteIntensitySlider.sliderValue);
+		result &=  float.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out intensityMultiplierSlider.sliderValue);
+		result &=  float.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out blackIntensitySlider.sliderValue);
+		result &=  float.TryParse(values[3], NumberStyles.Float, CultureInfo.InvariantCulture, out whiteIntensitySlider.sliderValue);
 
 		if(result)
 		{

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 [System.Serializable]
@@ -49,7 +50,7 @@ public class BundleFilter {
 			}
 			case "Price Min": {
 				float val = 0;
-				if (float.TryParse(filterValue, out val)) {
+				if (float.TryParse(filterValue, NumberStyles.Float, CultureInfo.InvariantCulture, out val)) {
 					if (_bundle.MSRPVal >= val) {
 						return false;
 					}
@@ -58,7 +59,7 @@ public class BundleFilter {
 			}
 			case "Price Max": {
 				float val = 0;
-				if (float.TryParse(filterValue, out val)) {
+				if (float.TryParse(filterValue, NumberStyles.Float, CultureInfo.InvariantCulture, out val)) {
 					if (_bundle.MSRPVal <= val) {
 						return false;
 					}
@@ -67,7 +68,7 @@ public class BundleFilter {
 			}
 			case "Length Min": {
 				float val = 0;
-				if (float.TryParse(filterValue, out val)) {
+				if (float.TryParse(filterValue, NumberStyles.Float, CultureInfo.InvariantCulture, out val)) {
 					string metaVal = _bundle.GetMetadataValue("Length");
 					if (string.IsNullOrEmpty(metaVal)) {
 						metaVal = _bundle.GetMetadataValue("BarrelLength");
@@ -75,7 +76,7 @@ public class BundleFilter {
 					if (!string.IsNullOrEmpty(metaVal)) {
 						string numVal = Regex.Match(metaVal, @"([-+]?[0-9]*\.)?[0-9]+").Value;
 						float testVal = 0;
-						if (float.TryParse(numVal, out testVal) && testVal >= val) {
+						if (float.TryParse(numVal, NumberStyles.Float, CultureInfo.InvariantCulture, out testVal) && testVal >= val) {
 							return false;
 						}
 					}
@@ -84,7 +85,7 @@ public class BundleFilter {
 			}
 			case "Length Max": {
 				float val = 0;
-				if (float.TryParse(filterValue, out val)) {
+				if (float.TryParse(filterValue, NumberStyles.Float, CultureInfo.InvariantCulture, out val)) {
 					string metaVal = _bundle.GetMetadataValue("Length");
 					if (string.IsNullOrEmpty(metaVal)) {
 						metaVal = _bundle.GetMetadataValue("BarrelLength");
@@ -92,7 +93,7 @@ public class BundleFilter {
 					if (!string.IsNullOrEmpty(metaVal)) {
 						string numVal = Regex.Match(metaVal, @"([-+]?[0-9]*\.)?[0-9]+").Value;
 						float testVal = 0;
-						if (float.TryParse(numVal, out testVal) && testVal <= val) {
+						if (float.TryParse(numVal, NumberStyles.Float, CultureInfo.InvariantCulture, out testVal) && testVal <= val) {
 							return false;
 						}
 					}
@@ -128,7 +129,7 @@ public class BundleFilter {
 						// numerical value not found, assume equal
 						return true;
 					}
-					return FilterFloatValue(float.Parse(numVal));
+					return FilterFloatValue(float.Parse(numVal, CultureInfo.InvariantCulture));
 				}
 				return FilterStringValue(metaVal);
 			}

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 using System.Collections;
@@ -470,7 +471,7 @@ public class BundleInformation
 					manufacturer = Manufacturer.GetManufacturer(manufacturerId);
 					break;
 				case "MSRP":
-					if (!float.TryParse(dataChild.InnerText, out _msrp))
+					if (!float.TryParse(dataChild.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out _msrp))
 					{
 						Debug.LogWarning("[PartInformation] Unable to parse msrp (" + dataChild.InnerText + ") for part " + displayName);
 						_msrp = 0.0f;
@@ -885,8 +886,8 @@ public class BundleInformationComparer : IComparer<BundleInformation>
 						// only compare if both values are numbers
 						if (!string.IsNullOrEmpty(slevel1) && !string.IsNullOrEmpty(slevel2))
 						{
-							float level1 = float.Parse(slevel1);
-							float level2 = float.Parse(slevel2);
+							float level1 = float.Parse(slevel1, CultureInfo.InvariantCulture);
+							float level2 = float.Parse(slevel2, CultureInfo.InvariantCulture);
 							compare = level1.CompareTo(level2);		
 						}
 						else
@@ -902,9 +903,12 @@ public class BundleInformationComparer : IComparer<BundleInformation>
 						string[] twistRate2 = metadata2.Split(new char[] {':'});
 						if (twistRate1.Length == 2 && twistRate2.Length == 2)
 						{
-							int rate1 = int.Parse(twistRate1[1]);
-							int rate2 = int.Parse(twistRate2[1]);
-							compare = rate1.CompareTo(rate2);
+							float rate1 = 0f;
+							float rate2 = 0f;
+							if (float.TryParse(twistRate1[1], NumberStyles.Float, CultureInfo.InvariantCulture, out rate1) && float.TryParse(twistRate2[1], NumberStyles.Float, CultureInfo.InvariantCulture, out rate2))
+							{
+								compare = rate1.CompareTo(rate2);
+							}
 						}
 						break;
 					case "Mag":
@@ -920,12 +924,12 @@ public class BundleInformationComparer : IComparer<BundleInformation>
 						{
 							mag2 = zooms2[1];
 						}
-						string zoom1 = mag1.Substring(0, mag1.Length - 1);
-						string zoom2 = mag2.Substring(0, mag2.Length - 1);
+						string zoom1 = mag1.Length > 0 ? mag1.Substring(0, mag1.Length - 1) : mag1;
+						string zoom2 = mag2.Length > 0 ? mag2.Substring(0, mag2.Length - 1) : mag2;
 						float fZoom1 = 0;
 						float fZoom2 = 0;
-						if (float.TryParse(zoom1, out fZoom1) &&
-							float.TryParse(zoom2, out fZoom2))
+						if (float.TryParse(zoom1, NumberStyles.Float, CultureInfo.InvariantCulture, out fZoom1) &&
+							float.TryParse(zoom2, NumberStyles.Float, CultureInfo.InvariantCulture, out fZoom2))
 						{
 							compare = fZoom1.CompareTo(fZoom2);
 						}
@@ -1061,7 +1065,7 @@ public class BundlePart
 			int camoId = -1;
 			if (int.TryParse(_node.Attributes["camoId"].Value, out camoId) && camoId >= 0)
 			{
-				if (float.TryParse(_node.Attributes["camoScale"].Value, out bundlePart.camoScale) && bundlePart.camoScale > 0.0f)
+				if (float.TryParse(_node.Attributes["camoScale"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out bundlePart.camoScale) && bundlePart.camoScale > 0.0f)
 				{
 					bundlePart.camoSwatch = Swatches.GetCamoSwatch(camoId);
 					if (bundlePart.camoSwatch == null)

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 using System.Collections;
 
 public class GunModel : MonoBehaviour {
@@ -1681,7 +1682,7 @@ public class GunModel : MonoBehaviour {
 			if (newGroup) {
 				AddPart(part, componentParent, bundlePart.mountPoint);
 				float initialTVal = 0;
-				if (!float.TryParse(bundlePart.mountPercent, out initialTVal)) {
+				if (!float.TryParse(bundlePart.mountPercent, NumberStyles.Float, CultureInfo.InvariantCulture, out initialTVal)) {
 					Debug.LogWarning("[GunModel] Failed to parse mount percent (" + bundlePart.mountPercent + ")");
 					part.Destroy();
 					continue;
@@ -1710,7 +1711,7 @@ public class GunModel : MonoBehaviour {
 			else
 			{
 				float tVal = 0f;
-				if (!float.TryParse(bundlePart.mountPercent, out tVal)) {
+				if (!float.TryParse(bundlePart.mountPercent, NumberStyles.Float, CultureInfo.InvariantCulture, out tVal)) {
 					Debug.LogWarning("[GunModel] Failed to parse mount percent (" + bundlePart.mountPercent + ")");
 					part.Destroy();
 					continue;
@@ -1970,7 +1971,7 @@ public class GunModel : MonoBehaviour {
 					
 				//don't add to the group list, just the model when this part was seed for the group
 				float initialTVal = 0;
-				if (!float.TryParse(bundlePart.mountPercent, out initialTVal)) {
+				if (!float.TryParse(bundlePart.mountPercent, NumberStyles.Float, CultureInfo.InvariantCulture, out initialTVal)) {
 					Debug.LogWarning("[GunModel] Failed to parse mount percent (" + bundlePart.mountPercent + ")");
 					part.Destroy();
 					continue;
@@ -2004,7 +2005,7 @@ public class GunModel : MonoBehaviour {
 			//which signifies it's the secondary mount, as opposed to the sigth.
 			{
 				float tVal = 0f;
-				if (!float.TryParse(bundlePart.mountPercent, out tVal)) {
+				if (!float.TryParse(bundlePart.mountPercent, NumberStyles.Float, CultureInfo.InvariantCulture, out tVal)) {
 					Debug.LogWarning("[GunModel] Failed to parse mount percent (" + bundlePart.mountPercent + ")");
 					part.Destroy();
 					continue;
@@ -2143,7 +2144,7 @@ public class GunModel : MonoBehaviour {
 			_form.AddField("bundle_" + index, bundle.id);
 			
 			if (_userSave && this.bundlePrices.ContainsKey(bundle)) {
-				_form.AddField("bundlePrice_" + index, this.bundlePrices[bundle].ToString("0.00"));
+				_form.AddField("bundlePrice_" + index, this.bundlePrices[bundle].ToString("0.00", CultureInfo.InvariantCulture));
 			}
 		}
 		
@@ -2189,7 +2190,7 @@ public class GunModel : MonoBehaviour {
 				if (nodeName != null) {
 					_form.AddField("mountPoint_" + index, nodeName);
 					if (scopeInfo != null) {
-						_form.AddField("mountPercent_" + index, scopeInfo.GetT().ToString());
+						_form.AddField("mountPercent_" + index, scopeInfo.GetT().ToString(CultureInfo.InvariantCulture));
 					}
 					if (part.scopeGroup != null) {
 						_form.AddField("mountGroupName_" + index, part.scopeGroup.name);
@@ -2214,10 +2215,10 @@ public class GunModel : MonoBehaviour {
 			}
 			if (part.camoSwatch != null && part.camoSwatch.id >= 0) {
 				_form.AddField("partCamoId_" + index, part.camoSwatch.id);
-				_form.AddField("partCamoScale_" + index, part.camoScale.ToString("0.00"));
+				_form.AddField("partCamoScale_" + index, part.camoScale.ToString("0.00", CultureInfo.InvariantCulture));
 			}
 			if (_userSave && part.userPrice != 0f) {
-				_form.AddField("partPrice_" + index, part.userPrice.ToString("0.00"));
+				_form.AddField("partPrice_" + index, part.userPrice.ToString("0.00", CultureInfo.InvariantCulture));
 			}
 		}
 	}
@@ -2438,7 +2439,7 @@ public class GunModel : MonoBehaviour {
 				//bundles are optionally specified to have a price per-gun.
 				if (bundleChildNode.Attributes["price"] != null) {
 					float tempPrice= 0f;
-					if (float.TryParse(bundleChildNode.Attributes["price"].Value,out tempPrice) && tempPrice > 0) {
+					if (float.TryParse(bundleChildNode.Attributes["price"].Value, NumberStyles.Float, CultureInfo.InvariantCulture,out tempPrice) && tempPrice > 0) {
 						this.bundlePrices.Add(bundle, tempPrice);
 					}
 				}
@@ -2501,7 +2502,7 @@ public class GunModel : MonoBehaviour {
 				part.isFlipped = true;
 			}
 			if (childNode.Attributes["price"] != null) {
-				float.TryParse(childNode.Attributes["price"].Value, out part.userPrice);
+				float.TryParse(childNode.Attributes["price"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out part.userPrice);
 			}
 			if (childNode.Attributes["bundleId"] != null) {
                 int tempId = -1;
@@ -2588,7 +2589,7 @@ public class GunModel : MonoBehaviour {
 								if (kvp.Value.uniqueIndex == parentIndex) {
 									string tVal = kvp.Key.Attributes["mountPercent"].Value;
 									float tValFloat = 0f;
-									if (!float.TryParse(tVal, out tValFloat)) {
+									if (!float.TryParse(tVal, NumberStyles.Float, CultureInfo.InvariantCulture, out tValFloat)) {
 										Debug.LogWarning("Failed to parse float when loading scope group");
 									}
 									

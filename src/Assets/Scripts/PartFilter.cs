@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
@@ -87,7 +88,7 @@ public class PartFilter {
 			}
 			case "Price Min": {
 				float val = 0;
-				if(float.TryParse(filterValues[0], out val)) {
+				if(float.TryParse(filterValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out val)) {
 					if(_partInfo.MSRPVal >= val) {
 						return false;
 					}
@@ -96,7 +97,7 @@ public class PartFilter {
 			}
 			case "Price Max": {
 				float val = 0;
-				if(float.TryParse(filterValues[0], out val)) {
+				if(float.TryParse(filterValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out val)) {
 					if(_partInfo.MSRPVal <= val) {
 						return false;
 					}
@@ -105,14 +106,15 @@ public class PartFilter {
 			}
 			case "Length Min": {
 				float val = 0;
-				if (float.TryParse(filterValues[0], out val)) {
+				if (float.TryParse(filterValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out val)) {
 					string metaVal = _partInfo.GetMetadataValue("Length");
 					if (string.IsNullOrEmpty(metaVal)) {
 						metaVal = _partInfo.GetMetadataValue("BarrelLength");
 					}
 					if (!string.IsNullOrEmpty(metaVal)) {
-						float testVal = float.Parse(metaVal);
-						if (testVal >= val) {
+						string numVal = Regex.Match(metaVal, @"([-+]?[0-9]*\.)?[0-9]+").Value;
+						float testVal = 0;
+						if (float.TryParse(numVal, NumberStyles.Float, CultureInfo.InvariantCulture, out testVal) && testVal >= val) {
 							return false;
 						}
 					}
@@ -121,14 +123,15 @@ public class PartFilter {
 			}
 			case "Length Max": {
 				float val = 0;
-				if (float.TryParse(filterValues[0], out val)) {
+				if (float.TryParse(filterValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out val)) {
 					string metaVal = _partInfo.GetMetadataValue("Length");
 					if (string.IsNullOrEmpty(metaVal)) {
 						metaVal = _partInfo.GetMetadataValue("BarrelLength");
 					}
 					if (!string.IsNullOrEmpty(metaVal)) {
-						float testVal = float.Parse(metaVal);
-						if (testVal <= val) {
+						string numVal = Regex.Match(metaVal, @"([-+]?[0-9]*\.)?[0-9]+").Value;
+						float testVal = 0;
+						if (float.TryParse(numVal, NumberStyles.Float, CultureInfo.InvariantCulture, out testVal) && testVal <= val) {
 							return false;
 						}
 					}
@@ -165,7 +168,7 @@ public class PartFilter {
 						// numerical value not found, assume equal
 						return true;
 					}
-					return FilterFloatValue(float.Parse(numVal));
+					return FilterFloatValue(float.Parse(numVal, CultureInfo.InvariantCulture));
 				}
 				return FilterStringValue(metaVal);
 			}

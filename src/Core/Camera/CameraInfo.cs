@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -48,21 +49,21 @@ public class OrbitCameraInfo
         }
 
         string dataValue = _node.Attributes["angleX"].Value;
-        if (!float.TryParse(dataValue, out orbitInfo.angleX))
+        if (!float.TryParse(dataValue, NumberStyles.Float, CultureInfo.InvariantCulture, out orbitInfo.angleX))
         {
             Debug.LogWarning("[OrbitCameraInfo] Failed to parse value (" + dataValue + ")");
             return null;
         }
 
         dataValue = _node.Attributes["angleY"].Value;
-        if (!float.TryParse(dataValue, out orbitInfo.angleY))
+        if (!float.TryParse(dataValue, NumberStyles.Float, CultureInfo.InvariantCulture, out orbitInfo.angleY))
         {
             Debug.LogWarning("[OrbitCameraInfo] Failed to parse value (" + dataValue + ")");
             return null;
         }
 
         dataValue = _node.Attributes["distance"].Value;
-        if (!float.TryParse(dataValue, out orbitInfo.distance))
+        if (!float.TryParse(dataValue, NumberStyles.Float, CultureInfo.InvariantCulture, out orbitInfo.distance))
         {
             Debug.LogWarning("[OrbitCameraInfo] Failed to parse value (" + dataValue + ")");
             return null;

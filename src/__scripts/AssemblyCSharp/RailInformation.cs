@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 using System;
@@ -145,7 +146,7 @@ public class RailInformation {
 			RailInfo_Data newData = new RailInfo_Data();
 			newData.RailType = oNode.Attributes["type"].Value;
 			if(oNode.Attributes["spacing"]!=null) {
-				if(!float.TryParse(oNode.Attributes["spacing"].Value, out newData.RailSpacing)) {
+				if(!float.TryParse(oNode.Attributes["spacing"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out newData.RailSpacing)) {
 					Debug.LogWarning("[RailInformation] Unable to parse rail spacing for rail "+newData.RailType);
 				}
 			}

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 using System;
 using System.Collections.Generic;
 
@@ -982,7 +983,7 @@ public class ScopeGroup : MonoBehaviour
 				string mountPoint = scopeMountPart.mountPoint;
 
 				float mountPercent = 0.0f;
-				if (!float.TryParse(scopeMountPart.mountPercent, out mountPercent))
+				if (!float.TryParse(scopeMountPart.mountPercent, NumberStyles.Float, CultureInfo.InvariantCulture, out mountPercent))
 				{
 					Debug.LogWarning("[ScopeGroup] Failed to parse mountPercent: " + scopeMountPart.mountPercent + " for Scope Group " + scopeGroup.scope.name);
 				}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Collections;
 using System.IO;
@@ -889,22 +890,22 @@ public class PhotoMode : Mode
 		string _light = string.Empty;
 		
 		_light += directionalLight.enabled.ToString() + ",";
-		_light += directionalSlider_R.sliderValue.ToString() + ",";
-		_light += directionalSlider_G.sliderValue.ToString() + ",";
-		_light += directionalSlider_B.sliderValue.ToString() + ",";
-		_light += directionalIntensity.sliderValue.ToString() + ",";
+		_light += directionalSlider_R.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_light += directionalSlider_G.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_light += directionalSlider_B.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_light += directionalIntensity.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 		
 		_light += "|" + mainLight.enabled.ToString() + ",";
-		_light += mainSlider_R.sliderValue.ToString() + ",";
-		_light += mainSlider_G.sliderValue.ToString() + ",";
-		_light += mainSlider_B.sliderValue.ToString() + ",";	
-		_light += mainIntensity.sliderValue.ToString() + ",";
+		_light += mainSlider_R.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_light += mainSlider_G.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_light += mainSlider_B.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";	
+		_light += mainIntensity.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 		
 		_light += "|" + fillLight.enabled.ToString() + ",";
-		_light += fillSlider_R.sliderValue.ToString() + ",";
-		_light += fillSlider_G.sliderValue.ToString() + ",";
-		_light += fillSlider_B.sliderValue.ToString() + ",";		
-		_light += fillIntensity.sliderValue.ToString() + ",";
+		_light += fillSlider_R.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_light += fillSlider_G.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_light += fillSlider_B.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";		
+		_light += fillIntensity.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 		
 		_light += "|" + lowResLight.enabled.ToString();
 		
@@ -919,10 +920,10 @@ public class PhotoMode : Mode
 		bool boolValue = false;
 		
 		wasParsed = bool.TryParse( directionalValues[0], out boolValue );
-		wasParsed &= float.TryParse( directionalValues[1], out directionalSlider_R.sliderValue );
-		wasParsed &= float.TryParse( directionalValues[2], out directionalSlider_G.sliderValue );
-		wasParsed &= float.TryParse( directionalValues[3], out directionalSlider_B.sliderValue );
-		wasParsed &= float.TryParse( directionalValues[4], out directionalIntensity.sliderValue );
+		wasParsed &= float.TryParse( directionalValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out directionalSlider_R.sliderValue );
+		wasParsed &= float.TryParse( directionalValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out directionalSlider_G.sliderValue );
+		wasParsed &= float.TryParse( directionalValues[3], NumberStyles.Float, CultureInfo.InvariantCulture, out directionalSlider_B.sliderValue );
+		wasParsed &= float.TryParse( directionalValues[4], NumberStyles.Float, CultureInfo.InvariantCulture, out directionalIntensity.sliderValue );
 		if( wasParsed )
 		{
 			directionalLight.enabled = boolValue;
@@ -937,10 +938,10 @@ public class PhotoMode : Mode
 		boolValue = false;
 		
 		wasParsed = bool.TryParse( mainValues[0], out boolValue );
-		wasParsed &= float.TryParse( mainValues[1], out mainSlider_R.sliderValue );
-		wasParsed &= float.TryParse( mainValues[2], out mainSlider_G.sliderValue );
-		wasParsed &= float.TryParse( mainValues[3], out mainSlider_B.sliderValue );
-		wasParsed &= float.TryParse( mainValues[4], out mainIntensity.sliderValue );
+		wasParsed &= float.TryParse( mainValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out mainSlider_R.sliderValue );
+		wasParsed &= float.TryParse( mainValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out mainSlider_G.sliderValue );
+		wasParsed &= float.TryParse( mainValues[3], NumberStyles.Float, CultureInfo.InvariantCulture, out mainSlider_B.sliderValue );
+		wasParsed &= float.TryParse( mainValues[4], NumberStyles.Float, CultureInfo.InvariantCulture, out mainIntensity.sliderValue );
 		if( wasParsed )
 		{
 			mainLight.enabled = boolValue;
@@ -955,10 +956,10 @@ public class PhotoMode : Mode
 		boolValue = false;
 		
 		wasParsed = bool.TryParse( fillValues[0], out boolValue );
-		wasParsed &= float.TryParse( fillValues[1], out fillSlider_R.sliderValue );
-		wasParsed &= float.TryParse( fillValues[2], out fillSlider_G.sliderValue );
-		wasParsed &= float.TryParse( fillValues[3], out fillSlider_B.sliderValue );
-		wasParsed &= float.TryParse( fillValues[4], out fillIntensity.sliderValue );
+		wasParsed &= float.TryParse( fillValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out fillSlider_R.sliderValue );
+		wasParsed &= float.TryParse( fillValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out fillSlider_G.sliderValue );
+		wasParsed &= float.TryParse( fillValues[3], NumberStyles.Float, CultureInfo.InvariantCulture, out fillSlider_B.sliderValue );
+		wasParsed &= float.TryParse( fillValues[4], NumberStyles.Float, CultureInfo.InvariantCulture, out fillIntensity.sliderValue );
 		if( wasParsed )
 		{
 			fillLight.enabled = boolValue;
@@ -980,17 +981,17 @@ public class PhotoMode : Mode
 	{
 		string _camera = string.Empty;
 		
-		_camera += mainCamera.fieldOfView + "|";
+		_camera += mainCamera.fieldOfView.ToString(CultureInfo.InvariantCulture) + "|";
 		
 		CustomCamera cc = mainCamera.GetComponent<CustomCamera>();
 		
-		_camera += cc.orbit.angleX + ",";
-		_camera += cc.orbit.angleY + ",";
-		_camera += cc.orbit.distance + ",|";
+		_camera += cc.orbit.angleX.ToString(CultureInfo.InvariantCulture) + ",";
+		_camera += cc.orbit.angleY.ToString(CultureInfo.InvariantCulture) + ",";
+		_camera += cc.orbit.distance.ToString(CultureInfo.InvariantCulture) + ",|";
 		
-		_camera += cc.orbit.positionOffset.x + ",";
-		_camera += cc.orbit.positionOffset.y + ",";
-		_camera += cc.orbit.positionOffset.z + ",";
+		_camera += cc.orbit.positionOffset.x.ToString(CultureInfo.InvariantCulture) + ",";
+		_camera += cc.orbit.positionOffset.y.ToString(CultureInfo.InvariantCulture) + ",";
+		_camera += cc.orbit.positionOffset.z.ToString(CultureInfo.InvariantCulture) + ",";
 		
 		return( _camera );
 	}
@@ -1001,21 +1002,21 @@ public class PhotoMode : Mode
 		bool wasParsed = true;
 		
 		float newFOV = 30;
-		wasParsed &= float.TryParse( values[0], out newFOV );
+		wasParsed &= float.TryParse( values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out newFOV );
 		fovSlider.sliderValue = newFOV;
 		
 		CustomCamera cc = mainCamera.GetComponent<CustomCamera>();
 		
 		var cameraOrbitValues = values[1].Split( ',' );
-		wasParsed &= float.TryParse( cameraOrbitValues[0], out cc.orbit.angleX );
-		wasParsed &= float.TryParse( cameraOrbitValues[1], out cc.orbit.angleY );
-		wasParsed &= float.TryParse( cameraOrbitValues[2], out cc.orbit.distance );
+		wasParsed &= float.TryParse( cameraOrbitValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out cc.orbit.angleX );
+		wasParsed &= float.TryParse( cameraOrbitValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out cc.orbit.angleY );
+		wasParsed &= float.TryParse( cameraOrbitValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out cc.orbit.distance );
 		
 		var cameraPositionValues = values[2].Split( ',' );
 		Vector3 pofv = new Vector3();
-		wasParsed &= float.TryParse( cameraPositionValues[0], out pofv.x );
-		wasParsed &= float.TryParse( cameraPositionValues[1], out pofv.y );
-		wasParsed &= float.TryParse( cameraPositionValues[2], out pofv.z );
+		wasParsed &= float.TryParse( cameraPositionValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out pofv.x );
+		wasParsed &= float.TryParse( cameraPositionValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out pofv.y );
+		wasParsed &= float.TryParse( cameraPositionValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out pofv.z );
 		cc.orbit.positionOffset = pofv;
 		
 		if( !wasParsed )
@@ -1028,9 +1029,9 @@ public class PhotoMode : Mode
 		
 		_value += currentBackground + "|";
 		
-		_value += background_Color_R.sliderValue + ",";
-		_value += background_Color_G.sliderValue + ",";
-		_value += background_Color_B.sliderValue + ",";
+		_value += background_Color_R.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_value += background_Color_G.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		_value += background_Color_B.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 		
 		return( _value );
 	}
@@ -1044,9 +1045,9 @@ public class PhotoMode : Mode
 		string[] bgColorValues = values[1].Split( ',' );
 		bool wasParsed = true;
 		
-		wasParsed &= float.TryParse( bgColorValues[0], out background_Color_R.sliderValue );
-		wasParsed &= float.TryParse( bgColorValues[1], out background_Color_G.sliderValue );
-		wasParsed &= float.TryParse( bgColorValues[2], out background_Color_B.sliderValue );
+		wasParsed &= float.TryParse( bgColorValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out background_Color_R.sliderValue );
+		wasParsed &= float.TryParse( bgColorValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out background_Color_G.sliderValue );
+		wasParsed &= float.TryParse( bgColorValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out background_Color_B.sliderValue );
 		
 		if( !wasParsed )
 			UnityEngine.Debug.LogError( "[PhotoMode] Set_BackgroundValues() Failed Parsing Background Values" );
@@ -1061,13 +1062,13 @@ public class PhotoMode : Mode
 		else
 			_value += "false|";
 		
-		_value += gunParent.transform.position.x + ",";
-		_value += gunParent.transform.position.y + ",";
-		_value += gunParent.transform.position.z + ",|";	
+		_value += gunParent.transform.position.x.ToString(CultureInfo.InvariantCulture) + ",";
+		_value += gunParent.transform.position.y.ToString(CultureInfo.InvariantCulture) + ",";
+		_value += gunParent.transform.position.z.ToString(CultureInfo.InvariantCulture) + ",|";	
 		
-		_value += gunParent.transform.rotation.eulerAngles.x + ",";
-		_value += gunParent.transform.rotation.eulerAngles.y + ",";
-		_value += gunParent.transform.rotation.eulerAngles.z + ",";
+		_value += gunParent.transform.rotation.eulerAngles.x.ToString(CultureInfo.InvariantCulture) + ",";
+		_value += gunParent.transform.rotation.eulerAngles.y.ToString(CultureInfo.InvariantCulture) + ",";
+		_value += gunParent.transform.rotation.eulerAngles.z.ToString(CultureInfo.InvariantCulture) + ",";
 		
 		return ( _value );
 	}
@@ -1098,16 +1099,16 @@ public class PhotoMode : Mode
 		
 		var movegunPositionValues = values[1].Split( ',' );
 		Vector3 movegunPosition = new Vector3();
-		wasParsed &= float.TryParse( movegunPositionValues[0], out movegunPosition.x );
-		wasParsed &= float.TryParse( movegunPositionValues[1], out movegunPosition.y );
-		wasParsed &= float.TryParse( movegunPositionValues[2], out movegunPosition.z );
+		wasParsed &= float.TryParse( movegunPositionValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out movegunPosition.x );
+		wasParsed &= float.TryParse( movegunPositionValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out movegunPosition.y );
+		wasParsed &= float.TryParse( movegunPositionValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out movegunPosition.z );
 		relevantGun.transform.position = movegunPosition;
 		
 		var movegunRotationValues = values[2].Split( ',' );
 		Vector3 movegunRotation = new Vector3();
-		wasParsed &= float.TryParse( movegunRotationValues[0], out movegunRotation.x );
-		wasParsed &= float.TryParse( movegunRotationValues[1], out movegunRotation.y );
-		wasParsed &= float.TryParse( movegunRotationValues[2], out movegunRotation.z );
+		wasParsed &= float.TryParse( movegunRotationValues[0], NumberStyles.Float, CultureInfo.InvariantCulture, out movegunRotation.x );
+		wasParsed &= float.TryParse( movegunRotationValues[1], NumberStyles.Float, CultureInfo.InvariantCulture, out movegunRotation.y );
+		wasParsed &= float.TryParse( movegunRotationValues[2], NumberStyles.Float, CultureInfo.InvariantCulture, out movegunRotation.z );
 		relevantGun.transform.rotation = Quaternion.Euler(movegunRotation);
 		
 		if( !wasParsed )

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 using System.Linq;
@@ -60,17 +61,17 @@ public class CamoSwatch
             Debug.LogWarning("[CamoSwatch] CreateFromXML() - Unable to load camo texture " + textureName);
             return null;
         }
-        if(!float.TryParse(_node.Attributes["minimum"].Value, out swatch.minimum))
+        if(!float.TryParse(_node.Attributes["minimum"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out swatch.minimum))
         {
             Debug.LogWarning("[CamoSwatch] CreateFromXML() - Unable to parse camo swatch minimum value " + _node.Attributes["minimum"].Value);
             return null;
         }
-        if(!float.TryParse(_node.Attributes["maximum"].Value, out swatch.maximum))
+        if(!float.TryParse(_node.Attributes["maximum"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out swatch.maximum))
         {
             Debug.LogWarning("[CamoSwatch] CreateFromXML() - Unable to parse camo swatch minimum value " + _node.Attributes["maximum"].Value);
             return null;
         }
-        if(!float.TryParse(_node.Attributes["default"].Value, out swatch.defaultValue))
+        if(!float.TryParse(_node.Attributes["default"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out swatch.defaultValue))
         {
             Debug.LogWarning("[CamoSwatch] CreateFromXML() - Unable to parse camo swatch default value " + _node.Attributes["default"].Value);
             return null;
@@ -104,7 +105,7 @@ public class CamoSwatch
         }
 		
         float scale = 0;
-        if(!float.TryParse(_node.Attributes["scale"].Value, out scale))
+        if(!float.TryParse(_node.Attributes["scale"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out scale))
         {
             Debug.LogWarning("[CamoSwatch] CreateFromXML() - Unable to parse camo swatch scale value " + _node.Attributes["scale"].Value);
             return null;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Xml;
@@ -550,7 +551,7 @@ public class UIDropDown : UIScene
 		
 		if (_node.Attributes["screenAlignmentOffset"]!=null)
 		{
-			screenAlignmentOffset = float.Parse(_node.Attributes["screenAlignmentOffset"].Value);
+			screenAlignmentOffset = float.Parse(_node.Attributes["screenAlignmentOffset"].Value, CultureInfo.InvariantCulture);
 		}
 		else
 		{

@@ -519,8 +519,8 @@ public class UIElement : ScriptableObject
 					{
 						if (subnode.Attributes["x"] != null && subnode.Attributes["y"] != null)
 						{
-							float x = float.Parse(subnode.Attributes["x"].Value);
-							float y = float.Parse(subnode.Attributes["y"].Value);
+							float x = float.Parse(subnode.Attributes["x"].Value, System.Globalization.CultureInfo.InvariantCulture);
+							float y = float.Parse(subnode.Attributes["y"].Value, System.Globalization.CultureInfo.InvariantCulture);
 							
 							storedContentOffset = new Vector2(x, y);
 							style.contentOffset = storedContentOffset;

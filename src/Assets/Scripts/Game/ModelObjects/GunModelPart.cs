@@ -1,4 +1,5 @@
 using System.Xml;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -2035,7 +2036,7 @@ public class GunModelPart : MonoBehaviour
         {
             int camoSwatchId = -1;
             float camoScale = 0.0f;
-            if (int.TryParse(_node.Attributes["camoId"].Value, out camoSwatchId) && float.TryParse(_node.Attributes["camoScale"].Value, out camoScale))
+            if (int.TryParse(_node.Attributes["camoId"].Value, out camoSwatchId) && float.TryParse(_node.Attributes["camoScale"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out camoScale))
             {
                 CamoSwatch camoSwatch = Swatches.GetCamoSwatch(camoSwatchId);
                 if (camoSwatch != null)

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
@@ -471,7 +472,7 @@ public class PartInformation
 				}
 				case "MSRP":
 				{
-					if( !float.TryParse( node.InnerText, out _msrp ) ) {
+					if( !float.TryParse( node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out _msrp ) ) {
 						Debug.LogWarning("[PartInformation] Unable to parse msrp (" + node.InnerText + ") for part " + displayName );
 						_msrp = 0.0f;
 					}
@@ -485,7 +486,7 @@ public class PartInformation
 				}
 				case "Weight":
 				{
-					if( !float.TryParse( node.InnerText, out weight ) ) {
+					if( !float.TryParse( node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out weight ) ) {
 						Debug.LogWarning("[PartInformation] Unable to parse weight (" + node.InnerText + ") for part " + displayName );
 						weight = 0f;
 					}
@@ -885,8 +886,8 @@ public class PartInformationComparer : IComparer<PartInformation> {
 					string part1ValueString = rg.Match( part1 ).Value;
 					string part2ValueString = rg.Match( part2 ).Value;
 					if( !string.IsNullOrEmpty(part1ValueString) && !string.IsNullOrEmpty(part2ValueString) ) {
-						float part1Value = float.Parse(part1ValueString);
-						float part2Value = float.Parse(part2ValueString);
+						float part1Value = float.Parse(part1ValueString, CultureInfo.InvariantCulture);
+						float part2Value = float.Parse(part2ValueString, CultureInfo.InvariantCulture);
 						comparisonVal = part1Value.CompareTo( part2Value );
 					} else {
 						comparisonVal = part1.CompareTo( part2 );
@@ -901,7 +902,7 @@ public class PartInformationComparer : IComparer<PartInformation> {
 					if( part1Parts.Length == 2 && part2Parts.Length == 2 ) {
 						float part1Value = 0f;
 						float part2Value = 0f;
-						if( float.TryParse(part1Parts[1], out part1Value) && float.TryParse(part2Parts[1], out part2Value) ) {
+						if( float.TryParse(part1Parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out part1Value) && float.TryParse(part2Parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out part2Value) ) {
 							comparisonVal = part1Value.CompareTo(part2Value);
 						}
 					}
@@ -921,7 +922,7 @@ public class PartInformationComparer : IComparer<PartInformation> {
 					string part2MagStringVal = part2MagString.Length > 0 ? part2MagString.Substring(0, part2MagString.Length-1) : part2MagString;
 					float part1MagFloatVal = 0f;
 					float part2MagFloatVal =  0f;
-					if(float.TryParse(part1MagStringVal, out part1MagFloatVal) && float.TryParse(part2MagStringVal, out part2MagFloatVal))
+					if(float.TryParse(part1MagStringVal, NumberStyles.Float, CultureInfo.InvariantCulture, out part1MagFloatVal) && float.TryParse(part2MagStringVal, NumberStyles.Float, CultureInfo.InvariantCulture, out part2MagFloatVal))
 					{
 						comparisonVal = part1MagFloatVal.CompareTo(part2MagFloatVal);				
 					}

@@ -106,6 +106,7 @@ public class PartSelectMode : Mode
 		{
 			Debug.LogError( "[PartSelectMode] Current gun model is null in PartSelectMode::Enter()" );
 			ModeManager.ExitCurrentMode( true );
+			return;
 		}
 		originalGun = GunModel.currentGun;
 		
@@ -115,6 +116,7 @@ public class PartSelectMode : Mode
 		{
 			Debug.Log( "[PartSelectMode] Failed to load specified category: " + categoryName );
 			ModeManager.ExitCurrentMode( true );
+			return;
 		}		
 		GunModel.currentGun.GhostAllPartsExceptCategory( category );
 

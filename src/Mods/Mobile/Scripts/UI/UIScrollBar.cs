@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 using System.Xml;
 
 public class UIScrollBar : UIElement
@@ -164,7 +165,7 @@ public class UIScrollBar : UIElement
 		
 		if (_node.Attributes["screenAlignmentOffset"] != null)
 		{
-			screenAlignmentOffset = float.Parse(_node.Attributes["screenAlignmentOffset"].Value);
+			screenAlignmentOffset = float.Parse(_node.Attributes["screenAlignmentOffset"].Value, CultureInfo.InvariantCulture);
 		}
 		else
 		{

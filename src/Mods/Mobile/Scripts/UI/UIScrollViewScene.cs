@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 using System.Xml;
 
 public class UIScrollViewScene : UIScene
@@ -201,7 +202,7 @@ public class UIScrollViewScene : UIScene
 		
 		if (_node.Attributes["screenAlignmentOffset"] != null)
 		{
-			screenAlignmentOffset = float.Parse(_node.Attributes["screenAlignmentOffset"].Value);
+			screenAlignmentOffset = float.Parse(_node.Attributes["screenAlignmentOffset"].Value, CultureInfo.InvariantCulture);
 		}
 		else
 		{

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 using System.Xml;
 
 public class UISlider : UIElement
@@ -92,11 +93,11 @@ public class UISlider : UIElement
 		}
 		if (_node.Attributes["minimum"] != null)
 		{
-			sliderMinimum = float.Parse(_node.Attributes["minimum"].Value);
+			sliderMinimum = float.Parse(_node.Attributes["minimum"].Value, CultureInfo.InvariantCulture);
 		}
 		if (_node.Attributes["maximum"] != null)
 		{
-			sliderMaximum = float.Parse(_node.Attributes["maximum"].Value);
+			sliderMaximum = float.Parse(_node.Attributes["maximum"].Value, CultureInfo.InvariantCulture);
 		}
 
 		sliderValue = (sliderMinimum + sliderMaximum) / 2;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 public class CameraFX_DoF : CameraFX
 {
@@ -146,10 +147,10 @@ public class CameraFX_DoF : CameraFX
 	public override string Get_FXValues()
 	{
 		string values = cameraFX_Component.enabled.ToString().ToLower() + ",";
-		values += focalLenSlider.sliderValue.ToString() + ",";
-		values += focalSizeSlider.sliderValue.ToString() + ",";
-		values += apertureSlider.sliderValue.ToString() + ",";
-		values += maxBlurSize.sliderValue.ToString() + ",";
+		values += focalLenSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		values += focalSizeSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		values += apertureSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		values += maxBlurSize.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 		return values;
 	}
 
@@ -159,10 +160,10 @@ public class CameraFX_DoF : CameraFX
 
 		bool fxState = false;
 		bool successfulParse = bool.TryParse(valueSplitter[0], out fxState);
-		successfulParse &= float.TryParse(valueSplitter[1], out focalLenSlider.sliderValue);
-		successfulParse &= float.TryParse(valueSplitter[2], out focalSizeSlider.sliderValue);
-		successfulParse &= float.TryParse(valueSplitter[3], out apertureSlider.sliderValue);
-		successfulParse &= float.TryParse(valueSplitter[4], out maxBlurSize.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[1], NumberStyles.Float, CultureInfo.InvariantCulture, out focalLenSlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[2], NumberStyles.Float, CultureInfo.InvariantCulture, out focalSizeSlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[3], NumberStyles.Float, CultureInfo.InvariantCulture, out apertureSlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[4], NumberStyles.Float, CultureInfo.InvariantCulture, out maxBlurSize.sliderValue);
 		if (successfulParse == true)
 		{
 			cameraFX_Component.enabled = fxState;
