@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 using System;
 using System.Collections.Generic;
 
@@ -349,7 +350,7 @@ public class ScopeGroup : MonoBehaviour
 
         foreach (AttachRange r in mountPart.mount.attachRanges)
         {
-            if (mountPart.boundRangeNames.Contains(r.name))
+            if (mountPart.mount.attachRanges.IndexOf(r) < mountPart.boundRangeNames.Count)
             {
                 continue;
             }
@@ -611,6 +612,11 @@ public class ScopeGroup : MonoBehaviour
 
         foreach(GunModelPart part in partsToAdd)
         {
+            if (scope.partInfo.GetMetadataValue("TubeSize") != part.partInfo.GetMetadataValue("TubeSize"))
+            {
+                continue;
+            }
+
             GunModel.currentGun.RemovePart(part);
             AddScopeMount(part);
         }
@@ -765,6 +771,11 @@ public class ScopeGroup : MonoBehaviour
             bool shouldBind = false;
             for (int i = 0; i < 3; ++i)
             {
+                if (mountTransform == null)
+                {
+                    break;
+                }
+
                 if (isNewMountPositionValid(mInfo, mountTransform.transform.position))
                 {
                     mInfo.mount.transform.position = mountTransform.transform.position;
@@ -972,7 +983,7 @@ public class ScopeGroup : MonoBehaviour
 				string mountPoint = scopeMountPart.mountPoint;
 
 				float mountPercent = 0.0f;
-				if (!float.TryParse(scopeMountPart.mountPercent, out mountPercent))
+				if (!float.TryParse(scopeMountPart.mountPercent, NumberStyles.Float, CultureInfo.InvariantCulture, out mountPercent))
 				{
 					Debug.LogWarning("[ScopeGroup] Failed to parse mountPercent: " + scopeMountPart.mountPercent + " for Scope Group " + scopeGroup.scope.name);
 				}

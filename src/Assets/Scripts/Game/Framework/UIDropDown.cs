@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Xml;
@@ -209,6 +210,7 @@ public class UIDropDown : UIScene
 	public override void ClearTemporaryElements ()
 	{
 		base.ClearTemporaryElements ();
+		currentButton = null;
 		currentYPos = 0.0f;
 		Expanded = false;	
 	}
@@ -549,7 +551,7 @@ public class UIDropDown : UIScene
 		
 		if (_node.Attributes["screenAlignmentOffset"]!=null)
 		{
-			screenAlignmentOffset = float.Parse(_node.Attributes["screenAlignmentOffset"].Value);
+			screenAlignmentOffset = float.Parse(_node.Attributes["screenAlignmentOffset"].Value, CultureInfo.InvariantCulture);
 		}
 		else
 		{

@@ -1,4 +1,5 @@
 using System.Xml;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -280,7 +281,7 @@ public class GunModelPart : MonoBehaviour
                 ApplyAnimation(_originalGunModelPart.currentAnimation);
             }
 
-            if (_originalGunModelPart.partInfo.camoSwatch != null && _originalGunModelPart.partInfo.camoSwatch.texture != null && camoSwatch.id == -1)
+            if (_originalGunModelPart.partInfo.camoSwatch != null && _originalGunModelPart.partInfo.camoSwatch.texture != null && (camoSwatch == null || camoSwatch.id == -1))
             {
                 camoSwatch = _originalGunModelPart.partInfo.camoSwatch;
                 camoScale = _originalGunModelPart.camoScale;
@@ -2035,7 +2036,7 @@ public class GunModelPart : MonoBehaviour
         {
             int camoSwatchId = -1;
             float camoScale = 0.0f;
-            if (int.TryParse(_node.Attributes["camoId"].Value, out camoSwatchId) && float.TryParse(_node.Attributes["camoScale"].Value, out camoScale))
+            if (int.TryParse(_node.Attributes["camoId"].Value, out camoSwatchId) && float.TryParse(_node.Attributes["camoScale"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out camoScale))
             {
                 CamoSwatch camoSwatch = Swatches.GetCamoSwatch(camoSwatchId);
                 if (camoSwatch != null)

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
@@ -362,7 +363,9 @@ public class PartInformation
 		}
 		
 		id = int.Parse( _node.Attributes["id"].Value );
-		gearLockerID = int.Parse( _node.Attributes["lockerItemID"].Value );
+		if( _node.Attributes["lockerItemID"] != null ) {
+			gearLockerID = int.Parse( _node.Attributes["lockerItemID"].Value );
+		}
 		
 		// Ignore any part that has already been created
 		if( availableGunParts.ContainsKey(id) ) {
@@ -469,7 +472,7 @@ public class PartInformation
 				}
 				case "MSRP":
 				{
-					if( !float.TryParse( node.InnerText, out _msrp ) ) {
+					if( !float.TryParse( node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out _msrp ) ) {
 						Debug.LogWarning("[PartInformation] Unable to parse msrp (" + node.InnerText + ") for part " + displayName );
 						_msrp = 0.0f;
 					}
@@ -483,7 +486,7 @@ public class PartInformation
 				}
 				case "Weight":
 				{
-					if( !float.TryParse( node.InnerText, out weight ) ) {
+					if( !float.TryParse( node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out weight ) ) {
 						Debug.LogWarning("[PartInformation] Unable to parse weight (" + node.InnerText + ") for part " + displayName );
 						weight = 0f;
 					}
@@ -709,6 +712,7 @@ public class PartInformation
 					}
 					if( dealers.ContainsKey(dealer) ) {
 						Debug.LogError("[PartInformation] Part: " + displayName + " has the same dealer: " + dealer.name + " more than once");
+						continue;
 					}
 					dealers.Add(dealer, xmlNode.Attributes["url"].Value.Trim());
 				}
@@ -837,9 +841,11 @@ public class PartInformationComparer : IComparer<PartInformation> {
 		}
 		
 		if( sortConflicts ) {
-			if( GunModel.currentGun.PartCausesConflict( _partInfo1 ) ) {
+			bool part1Conflicts = GunModel.currentGun.PartCausesConflict( _partInfo1 );
+			bool part2Conflicts = GunModel.currentGun.PartCausesConflict( _partInfo2 );
+			if( part1Conflicts && !part2Conflicts ) {
 				return 1;
-			} else if( GunModel.currentGun.PartCausesConflict( _partInfo2 ) ){
+			} else if( part2Conflicts && !part1Conflicts ){
 				return -1;
 			}
 		}
@@ -870,7 +876,7 @@ public class PartInformationComparer : IComparer<PartInformation> {
 			if( part1 == null || part2 == null ) {
 				if( part1 != null ) {
 					comparisonVal = -1;
-				} else {
+				} else if( part2 != null ) {
 					comparisonVal = 1;
 				}
 			} else {
@@ -880,8 +886,8 @@ public class PartInformationComparer : IComparer<PartInformation> {
 					string part1ValueString = rg.Match( part1 ).Value;
 					string part2ValueString = rg.Match( part2 ).Value;
 					if( !string.IsNullOrEmpty(part1ValueString) && !string.IsNullOrEmpty(part2ValueString) ) {
-						float part1Value = float.Parse(part1ValueString);
-						float part2Value = float.Parse(part2ValueString);
+						float part1Value = float.Parse(part1ValueString, CultureInfo.InvariantCulture);
+						float part2Value = float.Parse(part2ValueString, CultureInfo.InvariantCulture);
 						comparisonVal = part1Value.CompareTo( part2Value );
 					} else {
 						comparisonVal = part1.CompareTo( part2 );
@@ -894,9 +900,11 @@ public class PartInformationComparer : IComparer<PartInformation> {
 					string[] part1Parts = part1.Split(new char[]{':'});
 					string[] part2Parts = part2.Split(new char[]{':'});
 					if( part1Parts.Length == 2 && part2Parts.Length == 2 ) {
-						int part1Value = int.Parse(part1Parts[1]);
-						int part2Value = int.Parse(part2Parts[1]);
-						comparisonVal = part1Value.CompareTo(part2Value);
+						float part1Value = 0f;
+						float part2Value = 0f;
+						if( float.TryParse(part1Parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out part1Value) && float.TryParse(part2Parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out part2Value) ) {
+							comparisonVal = part1Value.CompareTo(part2Value);
+						}
 					}
 					break;
 				case "Mag":
@@ -910,11 +918,11 @@ public class PartInformationComparer : IComparer<PartInformation> {
 					if(magValues2.Length == 2) {
 						part2MagString = magValues2[1];
 					}
-					string part1MagStringVal = part1MagString.Substring(0, part1MagString.Length-1);
-					string part2MagStringVal = part2MagString.Substring(0, part2MagString.Length-1);
+					string part1MagStringVal = part1MagString.Length > 0 ? part1MagString.Substring(0, part1MagString.Length-1) : part1MagString;
+					string part2MagStringVal = part2MagString.Length > 0 ? part2MagString.Substring(0, part2MagString.Length-1) : part2MagString;
 					float part1MagFloatVal = 0f;
 					float part2MagFloatVal =  0f;
-					if(float.TryParse(part1MagStringVal, out part1MagFloatVal) && float.TryParse(part2MagStringVal, out part2MagFloatVal))
+					if(float.TryParse(part1MagStringVal, NumberStyles.Float, CultureInfo.InvariantCulture, out part1MagFloatVal) && float.TryParse(part2MagStringVal, NumberStyles.Float, CultureInfo.InvariantCulture, out part2MagFloatVal))
 					{
 						comparisonVal = part1MagFloatVal.CompareTo(part2MagFloatVal);				
 					}

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 using System.Xml;
 
 public class UIScrollBar : UIElement
@@ -122,7 +123,7 @@ public class UIScrollBar : UIElement
 			finalPosition = new Rect(anchorPosition, displayBoundingBox.y, displayBoundingBox.width, displayBoundingBox.height);
 		}
 
-		scrollValue = InputManager.TouchDeviceScroll(new Vector2(scrollValue, 0)).x;
+		SetScrollValue(InputManager.TouchDeviceScroll(UpdateScrollVector(Vector2.zero)));
 		
 		float newScrollValue = scrollValue;
 		
@@ -164,7 +165,7 @@ public class UIScrollBar : UIElement
 		
 		if (_node.Attributes["screenAlignmentOffset"] != null)
 		{
-			screenAlignmentOffset = float.Parse(_node.Attributes["screenAlignmentOffset"].Value);
+			screenAlignmentOffset = float.Parse(_node.Attributes["screenAlignmentOffset"].Value, CultureInfo.InvariantCulture);
 		}
 		else
 		{

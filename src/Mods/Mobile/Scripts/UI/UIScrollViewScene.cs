@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 using System.Xml;
 
 public class UIScrollViewScene : UIScene
@@ -115,11 +116,11 @@ public class UIScrollViewScene : UIScene
 		
 		if(screenAlignment == UIElement.ScreenAlignment.Left)
 		{
-			boundingBoxX = -boundingBoxX + Screen.height * screenAlignmentOffset;
+			boundingBoxX = Screen.height * screenAlignmentOffset;
 		}
 		else if (screenAlignment == UIElement.ScreenAlignment.Right)
 		{
-			boundingBoxX = Screen.width - boundingBoxX - displayBoundingBox.width + Screen.height * screenAlignmentOffset;
+			boundingBoxX = Screen.width - displayBoundingBox.width + Screen.height * screenAlignmentOffset;
 		}
 
 		Rect myRect = new Rect(boundingBoxX, boundingBoxY, boundingBoxWidth, boundingBoxHeight);
@@ -201,7 +202,7 @@ public class UIScrollViewScene : UIScene
 		
 		if (_node.Attributes["screenAlignmentOffset"] != null)
 		{
-			screenAlignmentOffset = float.Parse(_node.Attributes["screenAlignmentOffset"].Value);
+			screenAlignmentOffset = float.Parse(_node.Attributes["screenAlignmentOffset"].Value, CultureInfo.InvariantCulture);
 		}
 		else
 		{

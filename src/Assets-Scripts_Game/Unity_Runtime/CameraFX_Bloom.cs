@@ -1,39 +1,44 @@
 using UnityEngine;
+using System.Globalization;
 
-public class CameraFX_ContrastEnhance : CameraFX
+public class CameraFX_Bloom : CameraFX
 {
 	UISlider intensitySlider;
+	UISlider threshholdSlider;
 	UISlider blurSpreadSlider;
 
-	public UnityStandardAssets.ImageEffects.ContrastEnhance cameraFX_Component =
-		(UnityStandardAssets.ImageEffects.ContrastEnhance)Camera.main.GetComponent("ContrastEnhance");
+	public UnityStandardAssets.ImageEffects.BloomAndFlares cameraFX_Component =
+		(UnityStandardAssets.ImageEffects.BloomAndFlares)Camera.main.GetComponent("BloomAndFlares");
 
-	public CameraFX_ContrastEnhance()
-		: base("Photo_FX_ContrastEnhance")
+	public CameraFX_Bloom()
+		: base("Photo_FX_Bloom")
 	{
-		FXName = "Contrast Enhance";
-		DisplayName = "Contrast Enhance";
+		FXName = "Bloom";
+		DisplayName = "Bloom";
 
-		intensitySlider.sliderValue = cameraFX_Component.intensity;
-		blurSpreadSlider.sliderValue = cameraFX_Component.blurSpread;
+		intensitySlider.sliderValue = cameraFX_Component.bloomIntensity;
+		threshholdSlider.sliderValue = cameraFX_Component.bloomThreshold;
+		blurSpreadSlider.sliderValue = cameraFX_Component.sepBlurSpread;
 	}
 
 	public override void CopyFX_Component(ref Camera _dest)
 	{
-		UnityStandardAssets.ImageEffects.ContrastEnhance target =
-			(UnityStandardAssets.ImageEffects.ContrastEnhance)_dest.GetComponent("ContrastEnhance");
+		UnityStandardAssets.ImageEffects.BloomAndFlares target =
+			(UnityStandardAssets.ImageEffects.BloomAndFlares)_dest.GetComponent("BloomAndFlares");
 		target.enabled = cameraFX_Component.enabled;
-		target.intensity = cameraFX_Component.intensity;
-		target.blurSpread = cameraFX_Component.blurSpread;
+		target.bloomIntensity = cameraFX_Component.bloomIntensity;
+		target.bloomThreshold = cameraFX_Component.bloomThreshold;
+		target.sepBlurSpread = cameraFX_Component.sepBlurSpread;
 	}
 
 	public override void RestoreFX_Component(ref Camera _source)
 	{
-		UnityStandardAssets.ImageEffects.ContrastEnhance target =
-			(UnityStandardAssets.ImageEffects.ContrastEnhance)_source.GetComponent("ContrastEnhance");
+		UnityStandardAssets.ImageEffects.BloomAndFlares target =
+			(UnityStandardAssets.ImageEffects.BloomAndFlares)_source.GetComponent("BloomAndFlares");
 		cameraFX_Component.enabled = target.enabled;
-		cameraFX_Component.intensity = target.intensity;
-		cameraFX_Component.blurSpread = target.blurSpread;
+		cameraFX_Component.bloomIntensity = target.bloomIntensity;
+		cameraFX_Component.bloomThreshold = target.bloomThreshold;
+		cameraFX_Component.sepBlurSpread = target.sepBlurSpread;
 	}
 
 	public override bool Load()
@@ -45,12 +50,13 @@ public class CameraFX_ContrastEnhance : CameraFX
 			UIElement element = ele.element;
 			switch (ele.element.name)
 			{
-				case "Photo_FX_CA_Intensity":
+				case "Photo_FX_Bloom_Intensity":
 					intensitySlider = (UISlider)element;
 					break;
-				case "Photo_FX_CA_threshold":
+				case "Photo_FX_Bloom_Threshhold":
+					threshholdSlider = (UISlider)element;
 					break;
-				case "Photo_FX_CA_BlurSpread":
+				case "Photo_FX_Bloom_BlurSpread":
 					blurSpreadSlider = (UISlider)element;
 					break;
 				default:
@@ -69,8 +75,9 @@ public class CameraFX_ContrastEnhance : CameraFX
 
 	public override void Update()
 	{
-		cameraFX_Component.intensity = intensitySlider.sliderValue;
-		cameraFX_Component.blurSpread = blurSpreadSlider.sliderValue;
+		cameraFX_Component.bloomIntensity = intensitySlider.sliderValue;
+		cameraFX_Component.bloomThreshold = threshholdSlider.sliderValue;
+		cameraFX_Component.sepBlurSpread = blurSpreadSlider.sliderValue;
 	}
 
 	public override void EnableFX(bool _value)
@@ -132,8 +139,9 @@ public class CameraFX_ContrastEnhance : CameraFX
 	public override string Get_FXValues()
 	{
 		string values = cameraFX_Component.enabled.ToString().ToLower() + ",";
-		values += intensitySlider.sliderValue.ToString() + ",";
-		values += blurSpreadSlider.sliderValue.ToString() + ",";
+		values += intensitySlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		values += threshholdSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		values += blurSpreadSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 		return values;
 	}
 
@@ -143,8 +151,9 @@ public class CameraFX_ContrastEnhance : CameraFX
 
 		bool fxState = false;
 		bool successfulParse = bool.TryParse(valueSplitter[0], out fxState);
-		successfulParse &= float.TryParse(valueSplitter[1], out intensitySlider.sliderValue);
-		successfulParse &= float.TryParse(valueSplitter[2], out blurSpreadSlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[1], NumberStyles.Float, CultureInfo.InvariantCulture, out intensitySlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[2], NumberStyles.Float, CultureInfo.InvariantCulture, out threshholdSlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[3], NumberStyles.Float, CultureInfo.InvariantCulture, out blurSpreadSlider.sliderValue);
 		if (successfulParse == true)
 		{
 			cameraFX_Component.enabled = fxState;

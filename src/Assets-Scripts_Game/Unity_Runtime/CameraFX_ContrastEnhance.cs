@@ -1,43 +1,40 @@
+using System.Globalization;
 using UnityEngine;
 
-public class CameraFX_Bloom : CameraFX
+public class CameraFX_ContrastEnhance : CameraFX
 {
 	UISlider intensitySlider;
-	UISlider threshholdSlider;
 	UISlider blurSpreadSlider;
 
-	public UnityStandardAssets.ImageEffects.BloomAndFlares cameraFX_Component =
-		(UnityStandardAssets.ImageEffects.BloomAndFlares)Camera.main.GetComponent("BloomAndFlares");
+	public UnityStandardAssets.ImageEffects.ContrastEnhance cameraFX_Component =
+		(UnityStandardAssets.ImageEffects.ContrastEnhance)Camera.main.GetComponent("ContrastEnhance");
 
-	public CameraFX_Bloom()
-		: base("Photo_FX_Bloom")
+	public CameraFX_ContrastEnhance()
+		: base("Photo_FX_ContrastEnhance")
 	{
-		FXName = "Bloom";
-		DisplayName = "Bloom";
+		FXName = "Contrast Enhance";
+		DisplayName = "Contrast Enhance";
 
-		intensitySlider.sliderValue = cameraFX_Component.bloomIntensity;
-		threshholdSlider.sliderValue = cameraFX_Component.bloomThreshold;
-		blurSpreadSlider.sliderValue = cameraFX_Component.sepBlurSpread;
+		intensitySlider.sliderValue = cameraFX_Component.intensity;
+		blurSpreadSlider.sliderValue = cameraFX_Component.blurSpread;
 	}
 
 	public override void CopyFX_Component(ref Camera _dest)
 	{
-		UnityStandardAssets.ImageEffects.BloomAndFlares target =
-			(UnityStandardAssets.ImageEffects.BloomAndFlares)_dest.GetComponent("BloomAndFlares");
+		UnityStandardAssets.ImageEffects.ContrastEnhance target =
+			(UnityStandardAssets.ImageEffects.ContrastEnhance)_dest.GetComponent("ContrastEnhance");
 		target.enabled = cameraFX_Component.enabled;
-		target.bloomIntensity = cameraFX_Component.bloomIntensity;
-		target.bloomThreshold = cameraFX_Component.bloomThreshold;
-		target.sepBlurSpread = cameraFX_Component.sepBlurSpread;
+		target.intensity = cameraFX_Component.intensity;
+		target.blurSpread = cameraFX_Component.blurSpread;
 	}
 
 	public override void RestoreFX_Component(ref Camera _source)
 	{
-		UnityStandardAssets.ImageEffects.BloomAndFlares target =
-			(UnityStandardAssets.ImageEffects.BloomAndFlares)_source.GetComponent("BloomAndFlares");
+		UnityStandardAssets.ImageEffects.ContrastEnhance target =
+			(UnityStandardAssets.ImageEffects.ContrastEnhance)_source.GetComponent("ContrastEnhance");
 		cameraFX_Component.enabled = target.enabled;
-		cameraFX_Component.bloomIntensity = target.bloomIntensity;
-		cameraFX_Component.bloomThreshold = target.bloomThreshold;
-		cameraFX_Component.sepBlurSpread = target.sepBlurSpread;
+		cameraFX_Component.intensity = target.intensity;
+		cameraFX_Component.blurSpread = target.blurSpread;
 	}
 
 	public override bool Load()
@@ -49,13 +46,12 @@ public class CameraFX_Bloom : CameraFX
 			UIElement element = ele.element;
 			switch (ele.element.name)
 			{
-				case "Photo_FX_Bloom_Intensity":
+				case "Photo_FX_CA_Intensity":
 					intensitySlider = (UISlider)element;
 					break;
-				case "Photo_FX_Bloom_Threshhold":
-					threshholdSlider = (UISlider)element;
+				case "Photo_FX_CA_threshold":
 					break;
-				case "Photo_FX_Bloom_BlurSpread":
+				case "Photo_FX_CA_BlurSpread":
 					blurSpreadSlider = (UISlider)element;
 					break;
 				default:
@@ -74,9 +70,8 @@ public class CameraFX_Bloom : CameraFX
 
 	public override void Update()
 	{
-		cameraFX_Component.bloomIntensity = intensitySlider.sliderValue;
-		cameraFX_Component.bloomThreshold = threshholdSlider.sliderValue;
-		cameraFX_Component.sepBlurSpread = blurSpreadSlider.sliderValue;
+		cameraFX_Component.intensity = intensitySlider.sliderValue;
+		cameraFX_Component.blurSpread = blurSpreadSlider.sliderValue;
 	}
 
 	public override void EnableFX(bool _value)
@@ -138,9 +133,8 @@ public class CameraFX_Bloom : CameraFX
 	public override string Get_FXValues()
 	{
 		string values = cameraFX_Component.enabled.ToString().ToLower() + ",";
-		values += intensitySlider.sliderValue.ToString() + ",";
-		values += threshholdSlider.sliderValue.ToString() + ",";
-		values += blurSpreadSlider.sliderValue.ToString() + ",";
+		values += intensitySlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
+		values += blurSpreadSlider.sliderValue.ToString(CultureInfo.InvariantCulture) + ",";
 		return values;
 	}
 
@@ -150,9 +144,8 @@ public class CameraFX_Bloom : CameraFX
 
 		bool fxState = false;
 		bool successfulParse = bool.TryParse(valueSplitter[0], out fxState);
-		successfulParse &= float.TryParse(valueSplitter[1], out intensitySlider.sliderValue);
-		successfulParse &= float.TryParse(valueSplitter[2], out threshholdSlider.sliderValue);
-		successfulParse &= float.TryParse(valueSplitter[3], out blurSpreadSlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[1], NumberStyles.Float, CultureInfo.InvariantCulture, out intensitySlider.sliderValue);
+		successfulParse &= float.TryParse(valueSplitter[2], NumberStyles.Float, CultureInfo.InvariantCulture, out blurSpreadSlider.sliderValue);
 		if (successfulParse == true)
 		{
 			cameraFX_Component.enabled = fxState;
