@@ -47,8 +47,7 @@ public class BackpackMode : Mode
 	private string callbackScreenshotLocation = null;
 	//checks whether you wanto exit or switch screens
 	private bool applyChangesForExit;
-	//set while the attachment removal prompt is open, and when screen change or exit waits on it
-	private bool removeConfirmPending;
+	//set when screen change or exit waits on the attachment removal prompt
 	private bool navigationPending;
 	private const string applyChangesMessage = "Apply Changes?";
 
@@ -463,7 +462,6 @@ public class BackpackMode : Mode
                     		CalculateCurrentGunTotals();
 							break;
 					}
-					removeConfirmPending = false;
 					if (navigationPending)
 					{
 						navigationPending = false;
@@ -482,8 +480,7 @@ public class BackpackMode : Mode
 					switch(_value)
 					{
 						case "Yes":
-							ApplyChanges();
-							if (removeConfirmPending)
+							if (ApplyChanges())
 							{
 								navigationPending = true;
 								return true;
@@ -604,7 +601,7 @@ public class BackpackMode : Mode
 		}
     }
 
-    private void ApplyChanges()
+    private bool ApplyChanges()
     {
         switch (currentDisplayOption)
         {
@@ -615,11 +612,13 @@ public class BackpackMode : Mode
                 break;
             case BackpackDisplayOption.CurrentGun:
                 ApplyOwnedPartChanges(currentGunCartScene);
-                if (!PromptApplyRemovePartRequests(currentGunCartScene))
-                    ModeManager.Coroutine(RefreshParts());
+                if (PromptApplyRemovePartRequests(currentGunCartScene))
+                    return true;
+                ModeManager.Coroutine(RefreshParts());
                     
                 break;
         }
+        return false;
     }
     /// <summary>
     /// Apply the owned part removals and additions marked in the scene and save the owned lists.
@@ -676,7 +675,6 @@ public class BackpackMode : Mode
         
         if (shouldConfirm)
         {
-            removeConfirmPending = true;
             UIManager.DisplayConfirmationScene(applyConfirmChangesMessage);
         }else{
             ApplyRemovePartRequests(_scene);
