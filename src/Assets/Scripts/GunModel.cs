@@ -2022,7 +2022,8 @@ public class GunModel : MonoBehaviour {
 					continue;
 				}
 				
-				scopeGroup.AddScopeMount(componentParent, bundlePart.mountPoint, tVal);
+				AddPart(part, componentParent, bundlePart.mountPoint);
+				scopeGroup.AddScopeMount(part);
 			}
 		}
 		ResetUniqueIndices();
